@@ -1,0 +1,753 @@
+using System;
+using Microsoft.Extensions.DependencyInjection;
+using Avalonia;
+using Avalonia.Animation;
+using Avalonia.Animation.Easings;
+using Avalonia.Automation;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Input;
+using Avalonia.Layout;
+using Avalonia.Markup.Xaml.MarkupExtensions;
+using Avalonia.Media;
+using Avalonia.Media.Transformation;
+using Avalonia.Styling;
+using Pelritor.Core;
+using Pelritor.Core.Recipes;
+using Pelritor.App.Converters;
+using Pelritor.App.Services;
+using Pelritor.App.ViewModels;
+using Pelritor.App.ViewModels.Pages;
+using Pelritor.App.Windows;
+
+namespace Pelritor.App.Views.Pages;
+
+public partial class HomePage : UserControl
+{
+    internal Border DropZone = null!;
+    internal Button ChooseFilesButton = null!;
+    internal Border SelectedDropZone = null!;
+    internal ComboBox RecipePicker = null!;
+    internal Button ConvertSelectedFiles = null!;
+
+    /// <summary>
+    /// This builds the page in code and registers named controls in a fresh NameScope. The scope is
+    /// attached and completed only after every Build method has registered its names, so lookups by
+    /// name see the full set. Grid rows are: 0 header, 1 notices, 2 work area (the star row takes
+    /// the leftover height), and 3 recent conversions.
+    /// </summary>
+    private void InitializeComponent()
+    {
+        var nameScope = new NameScope();
+
+        AddPageStyles();
+
+        var root = new Grid
+        {
+            RowDefinitions = new RowDefinitions("Auto,Auto,*,Auto"),
+            RowSpacing = 18
+        };
+        Content = root;
+
+        root.Children.Add(BuildHeader());
+        root.Children.Add(BuildNotices());
+        root.Children.Add(BuildWorkArea(nameScope));
+        root.Children.Add(BuildRecentSection());
+
+        NameScope.SetNameScope(this, nameScope);
+        nameScope.Complete();
+    }
+
+    private void AddPageStyles()
+    {
+        // Transitions live in a style and not on the Border itself, so the reduced-motion rule
+        // below can replace them with null as a whole. The back-ease on the transform gives a
+        // small overshoot when the zone scales.
+        Styles.Add(new Style(x => x.OfType<Border>().Name("DropZone"))
+        {
+            Setters =
+            {
+                new Setter(TransitionsProperty, new Transitions
+                {
+                    new BrushTransition
+                    {
+                        // Only the background is animated. The border brush set by the "over" rule
+                        // changes at once.
+                        Property = Border.BackgroundProperty,
+                        Duration = TimeSpan.FromMilliseconds(200)
+                    },
+                    new TransformOperationsTransition
+                    {
+                        Property = RenderTransformProperty,
+                        Duration = TimeSpan.FromMilliseconds(300),
+                        Easing = new BackEaseOut()
+                    }
+                })
+            }
+        });
+
+        // When the "over" class is present, the drop zone tints and grows by 1.5 percent. For
+        // example, a 260-pixel-high zone becomes about 264 pixels, and the transitions above
+        // animate that change. The class is toggled outside this method.
+        Styles.Add(new Style(x => x.OfType<Border>().Name("DropZone").Class("over"))
+        {
+            Setters =
+            {
+                new Setter(Border.BackgroundProperty, new DynamicResourceExtension("AccentSoftBrush")),
+                new Setter(Border.BorderBrushProperty, new DynamicResourceExtension("AccentBrush")),
+                new Setter(RenderTransformProperty, TransformOperations.Parse("scale(1.015)"))
+            }
+        });
+
+        // Under a window carrying the "reduced-motion" class, this rule clears the drop zone's
+        // transitions and resets its transform. It is declared after the hover rule so that on an
+        // equal match it wins and the hover scale never applies. Both selector arms are listed so
+        // the reset also holds while the "over" class is set.
+        Styles.Add(new Style(x => Selectors.Or(
+            x.OfType<Window>().Class("reduced-motion").Descendant().OfType<Border>().Name("DropZone"),
+            x.OfType<Window>().Class("reduced-motion").Descendant().OfType<Border>().Name("DropZone").Class("over")))
+        {
+            Setters =
+            {
+                new Setter(TransitionsProperty, null),
+                new Setter(RenderTransformProperty, TransformOperations.Parse("none"))
+            }
+        });
+
+        Styles.Add(new Style(x => x.OfType<PathIcon>().Class("chevron"))
+        {
+            Setters =
+            {
+                new Setter(RenderTransformProperty, TransformOperations.Parse("rotate(0deg)"))
+            }
+        });
+
+        // With the "open" class, a chevron icon rotates a quarter turn, from 0 to 90 degrees. The
+        // base rule above gives the closed state an explicit rotate(0deg) so the two values are of
+        // the same kind.
+        Styles.Add(new Style(x => x.OfType<PathIcon>().Class("chevron").Class("open"))
+        {
+            Setters =
+            {
+                new Setter(RenderTransformProperty, TransformOperations.Parse("rotate(90deg)"))
+            }
+        });
+    }
+
+    private static Control BuildHeader()
+    {
+        var header = new StackPanel { Spacing = 6 };
+
+        var title = new TextBlock();
+        title.Classes.Add("h1");
+        title[!TextBlock.TextProperty] = new Binding("Title");
+        header.Children.Add(title);
+
+        var subtitle = new TextBlock
+        {
+            TextWrapping = TextWrapping.Wrap,
+            FontSize = 16
+        };
+        subtitle.Classes.Add("muted");
+        subtitle[!TextBlock.TextProperty] = new Binding("Subtitle");
+        header.Children.Add(subtitle);
+
+        return header;
+    }
+
+    /// <summary>
+    /// Both notices are hidden unless their flags are true. When both show, they stack with 8
+    /// pixels between them.
+    /// </summary>
+    private static Control BuildNotices()
+    {
+        var notices = new StackPanel { Spacing = 8 };
+        Grid.SetRow(notices, 1);
+
+        var accessibilityNotice = new Border
+        {
+            BorderThickness = new Thickness(1),
+            Padding = new Thickness(14, 10)
+        };
+        accessibilityNotice[!IsVisibleProperty] = new Binding("ShowAccessibilityHint");
+        accessibilityNotice[!Border.BackgroundProperty] = new DynamicResourceExtension("AccentFaintBrush");
+        accessibilityNotice[!Border.BorderBrushProperty] = new DynamicResourceExtension("AccentSoftBrush");
+        accessibilityNotice[!Border.CornerRadiusProperty] = new DynamicResourceExtension("SoftRadius");
+
+        var accessibilityDock = new DockPanel();
+        var openAccessibility = new Button
+        {
+            VerticalAlignment = VerticalAlignment.Center,
+            Margin = new Thickness(12, 0, 0, 0)
+        };
+        DockPanel.SetDock(openAccessibility, Dock.Right);
+        openAccessibility.Classes.Add("accent");
+        openAccessibility[!ContentControl.ContentProperty] = new DynamicResourceExtension("triggers.open_accessibility");
+        openAccessibility[!Button.CommandProperty] = new Binding("OpenAccessibilityCommand");
+        accessibilityDock.Children.Add(openAccessibility);
+
+        var accessibilityText = new TextBlock
+        {
+            VerticalAlignment = VerticalAlignment.Center,
+            TextWrapping = TextWrapping.Wrap
+        };
+        accessibilityText[!TextBlock.TextProperty] = new DynamicResourceExtension("home.accessibility_needed");
+        accessibilityDock.Children.Add(accessibilityText);
+
+        accessibilityNotice.Child = accessibilityDock;
+        notices.Children.Add(accessibilityNotice);
+
+        var elevatedNotice = new Border
+        {
+            BorderThickness = new Thickness(1),
+            Padding = new Thickness(14, 10)
+        };
+        elevatedNotice[!IsVisibleProperty] = new Binding("IsElevated");
+        elevatedNotice[!Border.BackgroundProperty] = new DynamicResourceExtension("AccentFaintBrush");
+        elevatedNotice[!Border.BorderBrushProperty] = new DynamicResourceExtension("DangerBrush");
+        elevatedNotice[!Border.CornerRadiusProperty] = new DynamicResourceExtension("SoftRadius");
+
+        var elevatedDock = new DockPanel();
+        var restartButton = new Button
+        {
+            VerticalAlignment = VerticalAlignment.Center,
+            Margin = new Thickness(12, 0, 0, 0)
+        };
+        DockPanel.SetDock(restartButton, Dock.Right);
+        restartButton.Classes.Add("accent");
+        restartButton[!ContentControl.ContentProperty] = new DynamicResourceExtension("home.elevated_restart");
+        restartButton[!Button.CommandProperty] = new Binding("RestartWithoutElevationCommand");
+        elevatedDock.Children.Add(restartButton);
+
+        var elevatedTexts = new StackPanel
+        {
+            Spacing = 6,
+            VerticalAlignment = VerticalAlignment.Center
+        };
+        var elevatedText = new TextBlock { TextWrapping = TextWrapping.Wrap };
+        elevatedText[!TextBlock.TextProperty] = new DynamicResourceExtension("home.elevated");
+        elevatedTexts.Children.Add(elevatedText);
+
+        var restartFailedText = new TextBlock { TextWrapping = TextWrapping.Wrap };
+        restartFailedText.Classes.Add("caption");
+        restartFailedText.Classes.Add("danger");
+        // The restart-failure line appears under the elevated text only while
+        // ElevatedRestartFailed is true.
+        restartFailedText[!IsVisibleProperty] = new Binding("ElevatedRestartFailed");
+        restartFailedText[!TextBlock.TextProperty] = new DynamicResourceExtension("home.elevated_restart_failed");
+        elevatedTexts.Children.Add(restartFailedText);
+
+        elevatedDock.Children.Add(elevatedTexts);
+        elevatedNotice.Child = elevatedDock;
+        notices.Children.Add(elevatedNotice);
+
+        return notices;
+    }
+
+    /// <summary>
+    /// DropZone and the selection grid share one cell with no row or column set. DropZone binds
+    /// HasNoSelection and the grid binds HasSelection, so only one of them is expected to show at a
+    /// time.
+    /// </summary>
+    private Control BuildWorkArea(NameScope nameScope)
+    {
+        var workArea = new Grid();
+        Grid.SetRow(workArea, 2);
+
+        workArea.Children.Add(BuildDropZone(nameScope));
+
+        // Column layout: files card in the star column, a fixed 22-pixel gap, then a 270-pixel
+        // composer card in column 2. The files card leaves its column unset, so it lands in column
+        // 0.
+        var selectionGrid = new Grid
+        {
+            ColumnDefinitions = new ColumnDefinitions("*,22,270")
+        };
+        selectionGrid[!IsVisibleProperty] = new Binding("HasSelection");
+        selectionGrid.Children.Add(BuildSelectedFilesCard(nameScope));
+        selectionGrid.Children.Add(BuildComposerCard(nameScope));
+        workArea.Children.Add(selectionGrid);
+
+        return workArea;
+    }
+
+    /// <summary>
+    /// This assigns the DropZone field and registers it under the same name its Name holds. The
+    /// page styles match on the Name "DropZone", so renaming either one breaks the hover and
+    /// reduced-motion rules.
+    /// </summary>
+    private Control BuildDropZone(NameScope nameScope)
+    {
+        DropZone = new Border
+        {
+            Name = "DropZone",
+            MinHeight = 260,
+            BorderThickness = new Thickness(1),
+            Padding = new Thickness(24)
+        };
+        nameScope.Register("DropZone", DropZone);
+        // Dropping is enabled here, but the drag and drop handlers are attached elsewhere.
+        DragDrop.SetAllowDrop(DropZone, true);
+        DropZone[!IsVisibleProperty] = new Binding("HasNoSelection");
+        DropZone[!Border.BackgroundProperty] = new DynamicResourceExtension("HomeDropBrush");
+        DropZone[!Border.BorderBrushProperty] = new DynamicResourceExtension("HomeDropBorderBrush");
+        DropZone[!Border.BoxShadowProperty] = new DynamicResourceExtension("HomeDropShadow");
+        DropZone[!Border.CornerRadiusProperty] = new DynamicResourceExtension("SoftRadiusLarge");
+
+        var content = new StackPanel
+        {
+            HorizontalAlignment = HorizontalAlignment.Center,
+            VerticalAlignment = VerticalAlignment.Center,
+            Spacing = 22,
+            MaxWidth = 480
+        };
+
+        // The illustration is decorative and not hit-testable, so a drop or click over it reaches
+        // the zone and the button. Children draw in the order they are added: the tilted back
+        // cards first, then the front card, then the plus badge on top.
+        var illustration = new Canvas
+        {
+            Width = 170,
+            Height = 116,
+            IsHitTestVisible = false
+        };
+
+        var leftCard = new Border
+        {
+            Width = 70,
+            Height = 88,
+            CornerRadius = new CornerRadius(12),
+            RenderTransform = TransformOperations.Parse("rotate(-13deg)"),
+            BorderThickness = new Thickness(1)
+        };
+        Canvas.SetLeft(leftCard, 20);
+        Canvas.SetTop(leftCard, 17);
+        leftCard[!Border.BackgroundProperty] = new DynamicResourceExtension("SurfaceAltBrush");
+        leftCard[!Border.BorderBrushProperty] = new DynamicResourceExtension("SubtleBorderBrush");
+        illustration.Children.Add(leftCard);
+
+        var rightCard = new Border
+        {
+            Width = 70,
+            Height = 88,
+            CornerRadius = new CornerRadius(12),
+            RenderTransform = TransformOperations.Parse("rotate(13deg)"),
+            BorderThickness = new Thickness(1)
+        };
+        Canvas.SetLeft(rightCard, 85);
+        Canvas.SetTop(rightCard, 17);
+        rightCard[!Border.BackgroundProperty] = new DynamicResourceExtension("SurfaceAltBrush");
+        rightCard[!Border.BorderBrushProperty] = new DynamicResourceExtension("SubtleBorderBrush");
+        illustration.Children.Add(rightCard);
+
+        var frontCard = new Border
+        {
+            Width = 76,
+            Height = 98,
+            CornerRadius = new CornerRadius(12),
+            BorderThickness = new Thickness(1)
+        };
+        Canvas.SetLeft(frontCard, 49);
+        Canvas.SetTop(frontCard, 4);
+        frontCard[!Border.BackgroundProperty] = new DynamicResourceExtension("SurfaceBrush");
+        frontCard[!Border.BorderBrushProperty] = new DynamicResourceExtension("SubtleBorderBrush");
+        frontCard[!Border.BoxShadowProperty] = new DynamicResourceExtension("HomeDropShadow");
+
+        // If there is no current Application or no "Icon.Folder" resource, or the resource is not
+        // a Geometry, Data is null and the icon draws nothing.
+        var folderIcon = new PathIcon
+        {
+            Data = Application.Current?.FindResource("Icon.Folder") as Geometry,
+            Width = 29,
+            Height = 29
+        };
+        folderIcon[!TemplatedControl.ForegroundProperty] = new DynamicResourceExtension("AccentBrush");
+        frontCard.Child = folderIcon;
+        illustration.Children.Add(frontCard);
+
+        var plusBadge = new Border
+        {
+            Width = 31,
+            Height = 31,
+            CornerRadius = new CornerRadius(999)
+        };
+        Canvas.SetLeft(plusBadge, 112);
+        Canvas.SetTop(plusBadge, 79);
+        plusBadge[!Border.BackgroundProperty] = new DynamicResourceExtension("AccentBrush");
+
+        var plusText = new TextBlock
+        {
+            Text = "+",
+            FontSize = 23,
+            FontWeight = FontWeight.SemiBold,
+            HorizontalAlignment = HorizontalAlignment.Center,
+            VerticalAlignment = VerticalAlignment.Center
+        };
+        plusText[!TextBlock.ForegroundProperty] = new DynamicResourceExtension("AccentButtonForeground");
+        plusBadge.Child = plusText;
+        illustration.Children.Add(plusBadge);
+
+        content.Children.Add(illustration);
+
+        ChooseFilesButton = new Button
+        {
+            Name = "ChooseFilesButton",
+            MinWidth = 218,
+            MinHeight = 50,
+            HorizontalAlignment = HorizontalAlignment.Center,
+            FontSize = 16
+        };
+        nameScope.Register("ChooseFilesButton", ChooseFilesButton);
+        ChooseFilesButton.Classes.Add("accent");
+        ChooseFilesButton[!ContentControl.ContentProperty] = new DynamicResourceExtension("home.composer.choose");
+        ChooseFilesButton.Click += OnChooseFiles;
+        // File picking is blocked while not idle, which matches the other selection-changing
+        // buttons on the page.
+        ChooseFilesButton[!IsEnabledProperty] = new Binding("IsIdle");
+        content.Children.Add(ChooseFilesButton);
+
+        var dragHint = new TextBlock
+        {
+            TextWrapping = TextWrapping.Wrap,
+            TextAlignment = TextAlignment.Center,
+            HorizontalAlignment = HorizontalAlignment.Center,
+            FontSize = 16
+        };
+        dragHint.Classes.Add("muted");
+        dragHint[!TextBlock.TextProperty] = new DynamicResourceExtension("home.composer.drag_hint");
+        content.Children.Add(dragHint);
+
+        DropZone.Child = content;
+        return DropZone;
+    }
+
+    /// <summary>
+    /// This second drop target stays active once files are selected, so more files can be dropped
+    /// onto the list. Its name registration mirrors DropZone.
+    /// </summary>
+    private Control BuildSelectedFilesCard(NameScope nameScope)
+    {
+        SelectedDropZone = new Border
+        {
+            Name = "SelectedDropZone",
+            Padding = new Thickness(20)
+        };
+        nameScope.Register("SelectedDropZone", SelectedDropZone);
+        SelectedDropZone.Classes.Add("card");
+        DragDrop.SetAllowDrop(SelectedDropZone, true);
+
+        var layout = new Grid
+        {
+            RowDefinitions = new RowDefinitions("Auto,*,Auto"),
+            RowSpacing = 14
+        };
+
+        var headerRow = new Grid
+        {
+            ColumnDefinitions = new ColumnDefinitions("*,Auto"),
+            ColumnSpacing = 8
+        };
+        var summary = new TextBlock
+        {
+            FontWeight = FontWeight.SemiBold,
+            FontSize = 18,
+            VerticalAlignment = VerticalAlignment.Center
+        };
+        summary[!TextBlock.TextProperty] = new Binding("SelectionSummary");
+        headerRow.Children.Add(summary);
+
+        var addButton = new Button();
+        Grid.SetColumn(addButton, 1);
+        addButton[!ContentControl.ContentProperty] = new DynamicResourceExtension("home.composer.add");
+        addButton.Click += OnChooseFiles;
+        addButton[!IsEnabledProperty] = new Binding("IsIdle");
+        headerRow.Children.Add(addButton);
+        layout.Children.Add(headerRow);
+
+        var filesScroller = new ScrollViewer
+        {
+            VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+            HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled
+        };
+        Grid.SetRow(filesScroller, 1);
+        // Each HomeSelectedFile becomes a row built by BuildSelectedFileItem. The vertical
+        // scroller keeps a long selection from pushing the clear button off the card.
+        var filesList = new ItemsControl
+        {
+            ItemTemplate = new FuncDataTemplate<HomeSelectedFile>((file, _) => BuildSelectedFileItem(file))
+        };
+        filesList[!ItemsControl.ItemsSourceProperty] = new Binding("SelectedFiles");
+        filesScroller.Content = filesList;
+        layout.Children.Add(filesScroller);
+
+        var clearButton = new Button
+        {
+            HorizontalAlignment = HorizontalAlignment.Left,
+            Padding = new Thickness(6, 4)
+        };
+        Grid.SetRow(clearButton, 2);
+        clearButton.Classes.Add("ghost");
+        clearButton[!ContentControl.ContentProperty] = new DynamicResourceExtension("home.composer.clear_selection");
+        clearButton[!Button.CommandProperty] = new Binding("ClearSelectionCommand");
+        clearButton[!IsEnabledProperty] = new Binding("IsIdle");
+        layout.Children.Add(clearButton);
+
+        SelectedDropZone.Child = layout;
+        return SelectedDropZone;
+    }
+
+    private Control BuildComposerCard(NameScope nameScope)
+    {
+        var card = new Border { Padding = new Thickness(20) };
+        Grid.SetColumn(card, 2);
+        card.Classes.Add("card");
+
+        var layout = new Grid
+        {
+            RowDefinitions = new RowDefinitions("Auto,*,Auto"),
+            RowSpacing = 16
+        };
+
+        var convertToTitle = new TextBlock();
+        convertToTitle.Classes.Add("h2");
+        convertToTitle[!TextBlock.TextProperty] = new DynamicResourceExtension("home.composer.convert_to");
+        layout.Children.Add(convertToTitle);
+
+        var settingsScroller = new ScrollViewer
+        {
+            VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+            HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled,
+            Padding = new Thickness(0, 0, 4, 0)
+        };
+        Grid.SetRow(settingsScroller, 1);
+
+        // One IsIdle binding on the panel disables the recipe picker, the quality slider and the
+        // edit button together while work is running. The change-destination button sits inside
+        // this panel as well.
+        var settings = new StackPanel { Spacing = 18 };
+        settings[!IsEnabledProperty] = new Binding("IsIdle");
+
+        RecipePicker = new ComboBox
+        {
+            Name = "RecipePicker",
+            HorizontalAlignment = HorizontalAlignment.Stretch,
+            ItemTemplate = new FuncDataTemplate<HomeRecipe>((recipe, _) => BuildRecipeItem(recipe))
+        };
+        nameScope.Register("RecipePicker", RecipePicker);
+        RecipePicker[!ItemsControl.ItemsSourceProperty] = new Binding("Recipes");
+        // The default binding mode of SelectedItem is expected to carry the user's choice back to
+        // SelectedRecipe.
+        RecipePicker[!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedRecipe");
+        // The picker has no visible label of its own, so it reuses the "convert to" title text as
+        // its accessible name.
+        RecipePicker[!AutomationProperties.NameProperty] = new DynamicResourceExtension("home.composer.convert_to");
+        settings.Children.Add(RecipePicker);
+
+        var separator = new Border { Height = 1 };
+        separator[!Border.BackgroundProperty] = new DynamicResourceExtension("SubtleBorderBrush");
+        settings.Children.Add(separator);
+
+        var destination = new StackPanel { Spacing = 7 };
+        var saveInLabel = new TextBlock();
+        saveInLabel.Classes.Add("caption");
+        saveInLabel[!TextBlock.TextProperty] = new DynamicResourceExtension("home.composer.save_in");
+        destination.Children.Add(saveInLabel);
+
+        // Long paths are cut with an ellipsis, and the tooltip shows the full destination.
+        var destinationText = new TextBlock { TextTrimming = TextTrimming.CharacterEllipsis };
+        destinationText[!TextBlock.TextProperty] = new Binding("DestinationDisplay");
+        destinationText[!ToolTip.TipProperty] = new Binding("DestinationDisplay");
+        destination.Children.Add(destinationText);
+
+        var changeDestination = new Button
+        {
+            HorizontalAlignment = HorizontalAlignment.Left,
+            Padding = new Thickness(6, 4)
+        };
+        changeDestination.Classes.Add("ghost");
+        changeDestination[!ContentControl.ContentProperty] = new DynamicResourceExtension("home.composer.change");
+        changeDestination.Click += OnChooseDestination;
+        destination.Children.Add(changeDestination);
+        settings.Children.Add(destination);
+
+        var moreExpander = new Expander { HorizontalAlignment = HorizontalAlignment.Stretch };
+        moreExpander[!HeaderedContentControl.HeaderProperty] = new DynamicResourceExtension("home.composer.more");
+
+        var moreContent = new StackPanel { Spacing = 12 };
+        var qualityRow = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
+        var qualityLabel = new TextBlock();
+        qualityLabel[!TextBlock.TextProperty] = new DynamicResourceExtension("presets.quality");
+        qualityRow.Children.Add(qualityLabel);
+
+        var qualityValue = new TextBlock();
+        Grid.SetColumn(qualityValue, 1);
+        // The format "{0:0} %" rounds to a whole number, so a quality of 72.6 shows as "73 %".
+        qualityValue[!TextBlock.TextProperty] = new Binding("Quality") { StringFormat = "{0:0} %" };
+        qualityRow.Children.Add(qualityValue);
+        moreContent.Children.Add(qualityRow);
+
+        // The slider range is 1 to 100, so its user can never set a quality of 0. The binding
+        // writes the possibly fractional slider value back to Quality.
+        var qualitySlider = new Slider
+        {
+            Minimum = 1,
+            Maximum = 100
+        };
+        qualitySlider[!RangeBase.ValueProperty] = new Binding("Quality");
+        moreContent.Children.Add(qualitySlider);
+
+        var editRecipe = new Button { HorizontalAlignment = HorizontalAlignment.Stretch };
+        editRecipe.Click += OnEditRecipe;
+        var editRecipeText = new TextBlock
+        {
+            TextWrapping = TextWrapping.Wrap,
+            TextAlignment = TextAlignment.Center
+        };
+        editRecipeText[!TextBlock.TextProperty] = new DynamicResourceExtension("home.composer.edit_recipe");
+        editRecipe.Content = editRecipeText;
+        moreContent.Children.Add(editRecipe);
+
+        moreExpander.Content = moreContent;
+        settings.Children.Add(moreExpander);
+
+        settingsScroller.Content = settings;
+        layout.Children.Add(settingsScroller);
+
+        var actions = new StackPanel { Spacing = 12 };
+        Grid.SetRow(actions, 2);
+
+        var jobPanel = new StackPanel { Spacing = 8 };
+        // Every ActiveJob.* binding below resolves nothing while ActiveJob is null. The whole
+        // panel is hidden on HasActiveJob so those empty states are never shown.
+        jobPanel[!IsVisibleProperty] = new Binding("HasActiveJob");
+
+        var progress = new ProgressBar
+        {
+            Minimum = 0,
+            Maximum = 100,
+            Height = 5
+        };
+        // Progress is read against the bar's 0 to 100 range.
+        progress[!RangeBase.ValueProperty] = new Binding("ActiveJob.Progress");
+        jobPanel.Children.Add(progress);
+
+        var jobStatus = new TextBlock { TextWrapping = TextWrapping.Wrap };
+        jobStatus.Classes.Add("caption");
+        jobStatus[!TextBlock.TextProperty] = new Binding("ActiveJob.StatusText");
+        jobPanel.Children.Add(jobStatus);
+
+        var detailsExpander = new Expander();
+        detailsExpander[!HeaderedContentControl.HeaderProperty] = new DynamicResourceExtension("home.composer.details");
+        detailsExpander[!IsVisibleProperty] = new Binding("ActiveJob.HasError");
+        var errorText = new TextBlock { TextWrapping = TextWrapping.Wrap };
+        errorText.Classes.Add("caption");
+        errorText.Classes.Add("danger");
+        errorText[!TextBlock.TextProperty] = new Binding("ActiveJob.ErrorMessage");
+        detailsExpander.Content = errorText;
+        jobPanel.Children.Add(detailsExpander);
+
+        var openFolder = new Button();
+        openFolder[!ContentControl.ContentProperty] = new DynamicResourceExtension("home.open_folder");
+        openFolder[!Button.CommandProperty] = new Binding("ActiveJob.OpenFolderCommand");
+        openFolder[!IsVisibleProperty] = new Binding("ActiveJob.CanOpenFolder");
+        jobPanel.Children.Add(openFolder);
+        actions.Children.Add(jobPanel);
+
+        ConvertSelectedFiles = new Button
+        {
+            Name = "ConvertSelectedFiles",
+            HorizontalAlignment = HorizontalAlignment.Stretch
+        };
+        nameScope.Register("ConvertSelectedFiles", ConvertSelectedFiles);
+        ConvertSelectedFiles.Classes.Add("accent");
+        ConvertSelectedFiles[!ContentControl.ContentProperty] = new Binding("ConvertButtonText");
+        ConvertSelectedFiles[!Button.CommandProperty] = new Binding("ConvertCommand");
+        // The convert and cancel buttons take the same slot, and their visibility is driven by
+        // opposite values of IsConverting. The "!" prefix negates the bound value.
+        ConvertSelectedFiles[!IsVisibleProperty] = new Binding("!IsConverting");
+        actions.Children.Add(ConvertSelectedFiles);
+
+        var cancelButton = new Button { HorizontalAlignment = HorizontalAlignment.Stretch };
+        cancelButton[!ContentControl.ContentProperty] = new DynamicResourceExtension("common.cancel");
+        cancelButton[!Button.CommandProperty] = new Binding("CancelCommand");
+        cancelButton[!IsVisibleProperty] = new Binding("IsConverting");
+        actions.Children.Add(cancelButton);
+
+        var quickMenu = new Button { HorizontalAlignment = HorizontalAlignment.Stretch };
+        quickMenu.Classes.Add("ghost");
+        quickMenu[!ContentControl.ContentProperty] = new DynamicResourceExtension("home.composer.quick_menu");
+        quickMenu.Click += OnOpenQuickMenu;
+        quickMenu[!IsEnabledProperty] = new Binding("IsIdle");
+        actions.Children.Add(quickMenu);
+
+        layout.Children.Add(actions);
+        card.Child = layout;
+        return card;
+    }
+
+    /// <summary>
+    /// The status line sits outside the expander, so it stays visible while the recent list is
+    /// collapsed.
+    /// </summary>
+    private Control BuildRecentSection()
+    {
+        var recent = new StackPanel { Spacing = 8 };
+        Grid.SetRow(recent, 3);
+
+        var statusText = new TextBlock { TextWrapping = TextWrapping.Wrap };
+        statusText.Classes.Add("caption");
+        statusText[!TextBlock.TextProperty] = new Binding("StatusMessage");
+        recent.Children.Add(statusText);
+
+        var recentExpander = new Expander { HorizontalAlignment = HorizontalAlignment.Stretch };
+        recentExpander[!HeaderedContentControl.HeaderProperty] = new DynamicResourceExtension("home.recent");
+
+        // The history scroll area is capped at 180 pixels so a long history does not squeeze the
+        // work area in the star row above.
+        var recentScroller = new ScrollViewer
+        {
+            MaxHeight = 180,
+            VerticalScrollBarVisibility = ScrollBarVisibility.Auto
+        };
+
+        var recentContent = new StackPanel { Spacing = 10 };
+
+        var recentHeader = new DockPanel();
+        var clearHistory = new Button();
+        DockPanel.SetDock(clearHistory, Dock.Right);
+        clearHistory.Classes.Add("ghost");
+        clearHistory[!ContentControl.ContentProperty] = new DynamicResourceExtension("home.clear_history");
+        clearHistory[!Button.CommandProperty] = new Binding("ClearHistoryCommand");
+        recentHeader.Children.Add(clearHistory);
+
+        var recentTitle = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
+        recentTitle.Classes.Add("h2");
+        recentTitle[!TextBlock.TextProperty] = new DynamicResourceExtension("home.recent");
+        recentHeader.Children.Add(recentTitle);
+        recentContent.Children.Add(recentHeader);
+
+        var emptyText = new TextBlock();
+        emptyText.Classes.Add("muted");
+        emptyText[!TextBlock.TextProperty] = new DynamicResourceExtension("home.recent_empty");
+        emptyText[!IsVisibleProperty] = new Binding("HasNoHistory");
+        recentContent.Children.Add(emptyText);
+
+        // Item layout comes from BuildRecentItemsPanel, and each HistoryItemViewModel becomes a
+        // row built by BuildHistoryItem.
+        var historyList = new ItemsControl
+        {
+            ItemsPanel = new FuncTemplate<Panel?>(BuildRecentItemsPanel),
+            ItemTemplate = new FuncDataTemplate<HistoryItemViewModel>((item, _) => BuildHistoryItem(item))
+        };
+        historyList[!ItemsControl.ItemsSourceProperty] = new Binding("RecentHistory");
+        recentContent.Children.Add(historyList);
+
+        recentScroller.Content = recentContent;
+        recentExpander.Content = recentScroller;
+        recent.Children.Add(recentExpander);
+
+        return recent;
+    }
+}
