@@ -77,7 +77,7 @@ internal sealed record UpdateTrust(
 
 /// <summary>Fully verified release payload.</summary>
 internal sealed record AuthenticatedUpdate(
-	string? Version,
+	string Version,
 	bool IsNewer,
 	DateTimeOffset PublishedAt,
 	DateTimeOffset ExpiresAt,

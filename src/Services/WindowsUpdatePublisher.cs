@@ -14,6 +14,8 @@ namespace Pelritor.App.Services;
 /// </summary>
 internal sealed class WindowsUpdatePublisher : IUpdatePublisherVerifier
 {
+    public bool Verify(string path, string publisherSpkiSha256) => IsTrusted(path, out _);
+
     /// <summary>
     /// On a false return, reason is always set. It is empty only when true is returned.
     /// </summary>
@@ -25,7 +27,7 @@ internal sealed class WindowsUpdatePublisher : IUpdatePublisherVerifier
             return false;
         }
 
-        var expected = PelriTorAgentUpdateService.TrustedWindowsPublisher;
+        var expected = UpdateService.TrustedWindowsPublisher;
         reason = "Windows could not verify the update signature.";
         var fileInfo = new WinTrustFileInfo
         {
@@ -64,7 +66,7 @@ internal sealed class WindowsUpdatePublisher : IUpdatePublisherVerifier
             var uintStatus = unchecked((uint)status);
             if (uintStatus != 0)
             {
-                PelriTorAgentUpdateService.Diagnostics(
+                UpdateService.Diagnostics(
                     $"WinVerifyTrust failed for {filePath} with status 0x{uintStatus:X8}.");
                 reason = $"Windows Authenticode rejected it (status 0x{uintStatus:X8}).";
                 return false;
@@ -77,7 +79,7 @@ internal sealed class WindowsUpdatePublisher : IUpdatePublisherVerifier
                 : WTHelperGetProvSignerFromChain(provider, 0, false, 0);
             if (signer == nint.Zero)
             {
-                PelriTorAgentUpdateService.Diagnostics("Could not read update signer from trust state.");
+                UpdateService.Diagnostics("Could not read update signer from trust state.");
                 reason = "Windows could not read the update signer.";
                 return false;
             }
@@ -87,7 +89,7 @@ internal sealed class WindowsUpdatePublisher : IUpdatePublisherVerifier
             var signerPrefix = Marshal.PtrToStructure<ProviderSignerPrefix>(signer);
             if (signerPrefix.CertificateCount == 0 || signerPrefix.Certificates == nint.Zero)
             {
-                PelriTorAgentUpdateService.Diagnostics("Update signer certificate chain is empty.");
+                UpdateService.Diagnostics("Update signer certificate chain is empty.");
                 reason = "The update signer certificate chain is empty.";
                 return false;
             }
@@ -101,7 +103,7 @@ internal sealed class WindowsUpdatePublisher : IUpdatePublisherVerifier
             var len = Math.Min((int)contextPrefix.EncodedLength, 65535);
             if (len < 256 || contextPrefix.EncodedCertificate == nint.Zero)
             {
-                PelriTorAgentUpdateService.Diagnostics(
+                UpdateService.Diagnostics(
                     $"Invalid signer certificate length (EncodedLength={contextPrefix.EncodedLength}, clamped={len}).");
                 reason = "The update signer certificate chain is malformed.";
                 return false;
@@ -118,7 +120,7 @@ internal sealed class WindowsUpdatePublisher : IUpdatePublisherVerifier
                 .Any(extension => extension.EnhancedKeyUsages.Cast<Oid>().Any(oid => oid.Value == "1.3.6.1.5.5.7.3.3"));
             if (!codeSigning)
             {
-                PelriTorAgentUpdateService.Diagnostics("Update signer certificate is not valid for code signing.");
+                UpdateService.Diagnostics("Update signer certificate is not valid for code signing.");
                 reason = "The update signer certificate is not valid for code signing.";
                 return false;
             }
@@ -129,7 +131,7 @@ internal sealed class WindowsUpdatePublisher : IUpdatePublisherVerifier
             chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
             if (!chain.Build(cert))
             {
-                PelriTorAgentUpdateService.Diagnostics("Update signer chain is not trusted for code signing.");
+                UpdateService.Diagnostics("Update signer chain is not trusted for code signing.");
                 reason = "The update signer chain is not trusted for code signing.";
                 return false;
             }
@@ -139,12 +141,12 @@ internal sealed class WindowsUpdatePublisher : IUpdatePublisherVerifier
             // must match exactly.
             if (!string.Equals(signerSubject, expected, StringComparison.Ordinal))
             {
-                PelriTorAgentUpdateService.Diagnostics($"Update signer rejected: {signerSubject}");
+                UpdateService.Diagnostics($"Update signer rejected: {signerSubject}");
                 reason = $"The update is not signed by {expected}.";
                 return false;
             }
 
-            PelriTorAgentUpdateService.Diagnostics($"Update signer accepted: {signerSubject}");
+            UpdateService.Diagnostics($"Update signer accepted: {signerSubject}");
             reason = "";
             return true;
         }

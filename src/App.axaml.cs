@@ -1,0 +1,60 @@
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Markup.Xaml;
+using Avalonia.Threading;
+using Microsoft.Extensions.Logging;
+using Pelritor.App.Services;
+using Pelritor.App.Views;
+using Pelritor.Core.Localization;
+using Pelritor.Core.Settings;
+
+namespace Pelritor.App;
+
+public partial class App : Application
+{
+    private UiWatchdog? _watchdog;
+
+    public override void Initialize() => AvaloniaXamlLoader.Load(this);
+
+    public override void OnFrameworkInitializationCompleted()
+    {
+        AppHost.Start();
+        var store = AppHost.Get<UserDataStore>();
+        var localizer = AppHost.Get<ILocalizer>();
+        // Applied before any window shows, and again whenever the settings are saved.
+        ApplyTheme();
+        store.SettingsChanged += (_, _) => ApplyTheme();
+
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+        {
+            desktop.MainWindow = new MainWindow();
+            _watchdog = new UiWatchdog(ping => Dispatcher.UIThread.Post(ping), AppHost.Get<ILogger<UiWatchdog>>());
+            _watchdog.Start();
+            desktop.Exit += (_, _) =>
+            {
+                _watchdog.Dispose();
+                AppHost.Stop();
+            };
+        }
+
+        base.OnFrameworkInitializationCompleted();
+
+        void ApplyTheme()
+        {
+            var theme = store.Settings.Theme;
+            AppHost.Get<ThemeService>().Apply(theme, localizer.Language, theme.Custom);
+        }
+    }
+
+    /// <summary>Brings the main window to the front, as when a second start hands over to this one.</summary>
+    public static void ShowMainWindow()
+    {
+        if (Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime { MainWindow: { } window })
+        {
+            if (window.WindowState == Avalonia.Controls.WindowState.Minimized)
+                window.WindowState = Avalonia.Controls.WindowState.Normal;
+            window.Show();
+            window.Activate();
+        }
+    }
+}

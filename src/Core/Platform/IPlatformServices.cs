@@ -1,0 +1,8 @@
+namespace Pelritor.Core.Platform;
+
+/// <summary>What the operating system does for the program.</summary>
+public interface IPlatformServices
+{
+    /// <summary>The user asked the system for less animation.</summary>
+    bool PrefersReducedMotion { get; }
+}

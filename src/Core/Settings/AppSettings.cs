@@ -1,0 +1,33 @@
+namespace Pelritor.Core.Settings;
+
+/// <summary>Everything the user sets, saved as one JSON file by <see cref="UserDataStore"/>.</summary>
+public sealed class AppSettings
+{
+    /// <summary>Shows the Advanced controls on every page.</summary>
+    public bool AdvancedSettings { get; set; }
+
+    public ThemeSettings Theme { get; set; } = new();
+
+    public DropDockSettings? DropDock { get; set; }
+}
+
+/// <summary>The floating drop button: whether it shows and where it was left.</summary>
+public sealed class DropDockSettings
+{
+    public bool Enabled { get; set; }
+    public int X { get; set; }
+    public int Y { get; set; }
+
+    /// <summary>Scaling of the screen the position was saved on; 0 means never placed.</summary>
+    public double SavedScale { get; set; }
+
+    public int ScreenX { get; set; }
+    public int ScreenY { get; set; }
+
+    /// <summary>A scale read back from a hand-edited or damaged file counts as never placed.</summary>
+    public void Normalize()
+    {
+        if (!double.IsFinite(SavedScale) || SavedScale < 0)
+            SavedScale = 0;
+    }
+}

@@ -1,0 +1,52 @@
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Pelritor.Core.Localization;
+using Pelritor.Core.Platform;
+using Pelritor.Core.Settings;
+using Pelritor.Platform.Linux;
+using Pelritor.Platform.MacOS;
+using Pelritor.Platform.Windows;
+
+namespace Pelritor.App.Services;
+
+/// <summary>The one service container; every service in it is shared.</summary>
+public static class AppHost
+{
+    private static ServiceProvider? _services;
+
+    /// <summary>Builds the container once the application and its resources exist.</summary>
+    public static void Start()
+    {
+        var services = new ServiceCollection();
+        services.AddLogging(logging =>
+        {
+            try
+            {
+                logging.AddProvider(new FileLoggerProvider(UserDataStore.LogDirectory));
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or ArgumentException or NotSupportedException)
+            {
+                // Without a writable log folder the program runs without a log.
+            }
+        });
+        services.AddSingleton<UserDataStore>();
+        services.AddSingleton<ILocalizer, LocalizationService>();
+        services.AddSingleton<IPlatformServices>(_ =>
+            OperatingSystem.IsWindows() ? new WindowsPlatformServices() :
+            OperatingSystem.IsMacOS() ? new MacOSPlatformServices() :
+            new LinuxPlatformServices());
+        services.AddSingleton<ThemeService>();
+        services.AddSingleton<SettingsExperienceService>();
+        _services = services.BuildServiceProvider();
+        UpdateService.Log = Get<ILoggerFactory>().CreateLogger(typeof(UpdateService).FullName!);
+    }
+
+    public static T Get<T>() where T : notnull =>
+        (_services ?? throw new InvalidOperationException("The services are not started.")).GetRequiredService<T>();
+
+    public static void Stop()
+    {
+        _services?.Dispose();
+        _services = null;
+    }
+}

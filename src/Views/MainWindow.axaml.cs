@@ -1,0 +1,80 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Media;
+using Pelritor.App.Services;
+using Pelritor.Core.Localization;
+
+namespace Pelritor.App.Views;
+
+/// <summary>One entry of the navigation: the page key, its name and its icon at this window's scaling.</summary>
+public sealed record NavigationItem(string Key, string Title, IImage? Icon);
+
+public partial class MainWindow : Window
+{
+    /// <summary>The pages in navigation order, each made the first time it is shown.</summary>
+    private static readonly (string Key, Func<Control> Create)[] Pages = [];
+
+    private readonly Dictionary<string, Control> _pages = [];
+    private readonly Size _minimum;
+
+    public MainWindow()
+    {
+        InitializeComponent();
+        _minimum = new Size(MinWidth, MinHeight);
+        DataContext = AppHost.Get<SettingsExperienceService>();
+        Motion.Track(this);
+        ShowNavigation();
+        Navigation.SelectionChanged += (_, _) =>
+        {
+            if (Navigation.SelectedItem is NavigationItem item)
+                Navigate(item.Key);
+        };
+        if (Pages.Length > 0)
+            Navigate(Pages[0].Key);
+
+        Opened += (_, _) => FitToScreen();
+        Screens.Changed += (_, _) => FitToScreen();
+        ScalingChanged += (_, _) =>
+        {
+            FitToScreen();
+            ShowNavigation();
+        };
+    }
+
+    /// <summary>Shows the page with this key and selects it in the navigation; unknown keys are ignored.</summary>
+    public void Navigate(string key)
+    {
+        var page = Array.Find(Pages, entry => entry.Key == key);
+        if (page.Create is null) return;
+        if (!_pages.TryGetValue(key, out var content))
+            _pages[key] = content = page.Create();
+        PageHost.Content = content;
+        Navigation.SelectedItem = Navigation.Items.OfType<NavigationItem>().FirstOrDefault(item => item.Key == key);
+    }
+
+    private void ShowNavigation()
+    {
+        var selected = (Navigation.SelectedItem as NavigationItem)?.Key;
+        var loc = AppHost.Get<ILocalizer>();
+        Navigation.ItemsSource = Pages
+            .Select(page => new NavigationItem(page.Key, loc["nav." + page.Key], NativeUiIconCatalog.Get(page.Key, RenderScaling)))
+            .ToList();
+        if (selected is not null)
+            Navigation.SelectedItem = Navigation.Items.OfType<NavigationItem>().FirstOrDefault(item => item.Key == selected);
+    }
+
+    /// <summary>Sizes and places the window inside the work area of the screen it is on.</summary>
+    private void FitToScreen()
+    {
+        if ((Screens.ScreenFromWindow(this) ?? Screens.Primary) is not { } screen) return;
+        var frame = FrameSize is { } outer
+            ? new Size(Math.Max(0, outer.Width - ClientSize.Width), Math.Max(0, outer.Height - ClientSize.Height))
+            : default;
+        var fit = MainWindowWorkArea.Fit(screen.WorkingArea, screen.Scaling, ClientSize, _minimum, frame, Position);
+        MinWidth = fit.MinimumSize.Width;
+        MinHeight = fit.MinimumSize.Height;
+        Width = fit.ClientSize.Width;
+        Height = fit.ClientSize.Height;
+        Position = fit.Position;
+    }
+}

@@ -1,0 +1,21 @@
+using Avalonia;
+using Avalonia.Headless;
+using Pelritor.App;
+using Pelritor.App.Tests;
+using Pelritor.Core.Settings;
+
+[assembly: AvaloniaTestApplication(typeof(TestApp))]
+// The tests share one data folder, so they take turns.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Pelritor.App.Tests;
+
+/// <summary>The real App on the headless platform, with its data in a folder of its own.</summary>
+public static class TestApp
+{
+    public static AppBuilder BuildAvaloniaApp()
+    {
+        UserDataStore.OverrideDirectory = Directory.CreateTempSubdirectory("hexfile-tests-").FullName;
+        return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+    }
+}
