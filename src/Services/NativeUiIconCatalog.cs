@@ -68,7 +68,7 @@ public static class NativeUiIconCatalog
             int pixels = NativePixelsForScale(renderScaling);
             if (pixels > 0)
             {
-                var exact = Load(key, pixels, $"avares://AlsaZa/Assets/Icons/UiNeutral/size-{pixels}/{key}.png");
+                var exact = Load(key, pixels, $"avares://HexFile/Assets/Icons/UiNeutral/size-{pixels}/{key}.png");
                 if (exact is not null)
                 {
                     return exact;
@@ -77,8 +77,8 @@ public static class NativeUiIconCatalog
 
             // Cache keys use 0 for master and -1 for the legacy folder, so they never collide with
             // a real pixel size.
-            return Load(key, 0, $"avares://AlsaZa/Assets/Icons/UiNeutral/master/{key}.png")
-                ?? Load(key, -1, $"avares://AlsaZa/Assets/Icons/Ui/{key}.png");
+            return Load(key, 0, $"avares://HexFile/Assets/Icons/UiNeutral/master/{key}.png")
+                ?? Load(key, -1, $"avares://HexFile/Assets/Icons/Ui/{key}.png");
         }
     }
 
