@@ -1,8 +1,15 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Pelritor.Core.Conversion;
 using Pelritor.Core.Localization;
 using Pelritor.Core.Platform;
 using Pelritor.Core.Settings;
+using Pelritor.Engines.Archives;
+using Pelritor.Engines.Documents;
+using Pelritor.Engines.Images;
+using Pelritor.Engines.Media;
+using Pelritor.Engines.Pdf;
+using Pelritor.Persistence;
 using Pelritor.Platform.Linux;
 using Pelritor.Platform.MacOS;
 using Pelritor.Platform.Windows;
@@ -37,6 +44,18 @@ public static class AppHost
             new LinuxPlatformServices());
         services.AddSingleton<ThemeService>();
         services.AddSingleton<SettingsExperienceService>();
+        // Converters in their default order of priority.
+        services.AddSingleton<IConverter, ImageConverter>();
+        services.AddSingleton<IConverter, PdfConverter>();
+        services.AddSingleton<IConverter, TiffConverter>();
+        services.AddSingleton<IConverter, ZipConverter>();
+        services.AddSingleton<IConverter, FfmpegConverter>();
+        services.AddSingleton<IConverter, PandocConverter>();
+        services.AddSingleton<IConverter, LibreOfficeConverter>();
+        services.AddSingleton<ConverterCatalog>();
+        services.AddSingleton<IJobJournal>(_ => new JobJournal(Path.Combine(UserDataStore.DataDirectory, "jobs")));
+        services.AddSingleton<JobQueue>();
+        services.AddSingleton<ConversionService>();
         _services = services.BuildServiceProvider();
         UpdateService.Log = Get<ILoggerFactory>().CreateLogger(typeof(UpdateService).FullName!);
     }

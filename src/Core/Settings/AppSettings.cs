@@ -9,6 +9,18 @@ public sealed class AppSettings
     public ThemeSettings Theme { get; set; } = new();
 
     public DropDockSettings? DropDock { get; set; }
+
+    /// <summary>Converter ids in the order they are tried; those not listed follow in their own order.</summary>
+    public List<string> EnginePriority { get; set; } = [];
+
+    /// <summary>Per engine package id, a copy of the engine the user has and wants used.</summary>
+    public Dictionary<string, string> EngineOwnCopies { get; set; } = [];
+
+    // Whether LibreOffice converts each kind of office file.
+    public bool LibreOfficeForSlides { get; set; } = true;
+    public bool LibreOfficeForHwp { get; set; } = true;
+    public bool LibreOfficeForDocuments { get; set; } = true;
+    public bool LibreOfficeForSheets { get; set; } = true;
 }
 
 /// <summary>The floating drop button: whether it shows and where it was left.</summary>

@@ -1,10 +1,12 @@
 using System.Text.Json;
+using Pelritor.Core.Presets;
+using Pelritor.Core.Profiles;
 
 namespace Pelritor.Core.Settings;
 
 /// <summary>
 /// Keeps the user's data as JSON files in one folder: the per-user application data folder, or
-/// <see cref="OverrideDirectory"/> when it is set.
+/// <see cref="OverrideDirectory"/> when it is set. Presets and profiles start as the built-in ones.
 /// </summary>
 public sealed class UserDataStore
 {
@@ -15,6 +17,9 @@ public sealed class UserDataStore
     public UserDataStore()
     {
         Settings = Load<AppSettings>(SettingsFile) ?? new AppSettings();
+        var builtIn = BuiltIn();
+        Presets = Load<List<Preset>>("presets.json") ?? builtIn.Presets;
+        Profiles = Load<List<ToolbarProfile>>("profiles.json") ?? builtIn.Profiles;
     }
 
     /// <summary>Another data folder, for a portable copy or a test; null uses the default.</summary>
@@ -28,6 +33,10 @@ public sealed class UserDataStore
 
     public AppSettings Settings { get; }
 
+    public List<Preset> Presets { get; }
+
+    public List<ToolbarProfile> Profiles { get; }
+
     /// <summary>Raised after every successful <see cref="SaveSettings"/>.</summary>
     public event EventHandler? SettingsChanged;
 
@@ -37,6 +46,17 @@ public sealed class UserDataStore
         Save(SettingsFile, Settings);
         SettingsChanged?.Invoke(this, EventArgs.Empty);
     }
+
+    public Preset? FindPreset(string id) => Presets.Find(preset => preset.Id == id);
+
+    private static (List<Preset> Presets, List<ToolbarProfile> Profiles) BuiltIn()
+    {
+        using var stream = typeof(UserDataStore).Assembly.GetManifestResourceStream("builtin-presets.json")!;
+        var data = JsonSerializer.Deserialize<BuiltInData>(stream, Json)!;
+        return (data.Presets, data.Profiles);
+    }
+
+    private sealed record BuiltInData(List<Preset> Presets, List<ToolbarProfile> Profiles);
 
     private static T? Load<T>(string name) where T : class
     {

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using Pelritor.Core.Platform;
 
 namespace Pelritor.Platform.Linux;
@@ -9,4 +10,8 @@ public sealed class LinuxPlatformServices : IPlatformServices
 
     /// <summary>The desktop's "enable animations" switch, read once.</summary>
     public bool PrefersReducedMotion => _reducedMotion.Value;
+
+    /// <summary>Opens the folder in the desktop's file manager through xdg-open.</summary>
+    public void RevealInFileManager(string path) =>
+        Process.Start("xdg-open", Directory.Exists(path) ? path : Path.GetDirectoryName(path) ?? path)?.Dispose();
 }

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using Pelritor.Core.Platform;
 
 namespace Pelritor.Platform.MacOS;
@@ -9,4 +10,7 @@ public sealed class MacOSPlatformServices : IPlatformServices
 
     /// <summary>The Accessibility "Reduce motion" setting, read once.</summary>
     public bool PrefersReducedMotion => _reducedMotion.Value;
+
+    public void RevealInFileManager(string path) =>
+        Process.Start("open", Directory.Exists(path) ? [path] : ["-R", path])?.Dispose();
 }

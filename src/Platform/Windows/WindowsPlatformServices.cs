@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Runtime.InteropServices;
 using Pelritor.Core.Platform;
 
@@ -10,6 +11,9 @@ public sealed class WindowsPlatformServices : IPlatformServices
     /// <summary>"Show animations in Windows" turned off.</summary>
     public bool PrefersReducedMotion =>
         OperatingSystem.IsWindows() && SystemParametersInfo(GetClientAreaAnimation, 0, out var animate, 0) && !animate;
+
+    public void RevealInFileManager(string path) =>
+        Process.Start("explorer.exe", Directory.Exists(path) ? $"\"{path}\"" : $"/select,\"{path}\"")?.Dispose();
 
     [DllImport("user32.dll", EntryPoint = "SystemParametersInfoW")]
     [return: MarshalAs(UnmanagedType.Bool)]

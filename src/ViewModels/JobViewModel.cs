@@ -1,0 +1,78 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Pelritor.Core.Conversion;
+using Pelritor.Core.Localization;
+using Pelritor.Core.Platform;
+
+namespace Pelritor.App.ViewModels;
+
+/// <summary>
+/// A conversion job as a page shows it. The job changes on the queue's thread; this view takes
+/// each change on the thread that made it, the UI thread in the program.
+/// </summary>
+public sealed partial class JobViewModel : ObservableObject
+{
+    private readonly ILocalizer _loc;
+    private readonly IPlatformServices _platform;
+    private readonly SynchronizationContext? _context = SynchronizationContext.Current;
+
+    [ObservableProperty] private double _progress;
+    [ObservableProperty] private string _statusText = "";
+    [ObservableProperty] private bool _hasError;
+    [ObservableProperty] private string? _errorMessage;
+    [ObservableProperty] private bool _isRunning = true;
+
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(OpenFolderCommand))]
+    private bool _canOpenFolder;
+
+    public JobViewModel(ConversionJob job, ILocalizer loc, IPlatformServices platform)
+    {
+        Job = job;
+        _loc = loc;
+        _platform = platform;
+        job.Changed += (_, _) =>
+        {
+            if (_context is null) Update();
+            else _context.Post(_ => Update(), null);
+        };
+        Update();
+    }
+
+    public ConversionJob Job { get; }
+
+    /// <summary>The folder of the first output, once there is one.</summary>
+    public string? OutputFolder => Job.Files.Select(file => file.OutputPath).OfType<string>()
+        .Select(Path.GetDirectoryName).FirstOrDefault();
+
+    public void Cancel() => Job.Cancel();
+
+    [RelayCommand(CanExecute = nameof(CanOpenFolder))]
+    private void OpenFolder()
+    {
+        if (OutputFolder is { } folder)
+            _platform.RevealInFileManager(folder);
+    }
+
+    private void Update()
+    {
+        var failed = Job.Files.Where(file => file.State == "failed").ToList();
+        Progress = Job.Progress;
+        IsRunning = Job.State is JobState.Queued or JobState.Running;
+        StatusText = Job.State switch
+        {
+            JobState.Queued => _loc["jobs.status.queued"],
+            JobState.Running => _loc.Format("jobs.status.converting",
+                Path.GetFileName(Job.Current?.TrimEnd(Path.DirectorySeparatorChar)) ?? "", Job.Finished + 1, Job.Total),
+            JobState.Completed => _loc.Format("jobs.status.completed", Job.Files.Count(file => file.State == "done")),
+            JobState.Failed => _loc.Format("jobs.failed_summary", failed.Count, Job.Sources.Count),
+            _ => _loc["jobs.status.cancelled"]
+        };
+        HasError = failed.Count > 0;
+        ErrorMessage = HasError
+            ? string.Join(Environment.NewLine, failed.Select(file =>
+                Path.GetFileName(file.SourcePath) + ": " + (file.ErrorDetail ?? _loc[file.ErrorKey ?? "errors.conversion_failed"])))
+            : null;
+        CanOpenFolder = OutputFolder is not null;
+    }
+}
