@@ -20,7 +20,6 @@ public sealed partial class JobViewModel : ObservableObject
     [ObservableProperty] private string _statusText = "";
     [ObservableProperty] private bool _hasError;
     [ObservableProperty] private string? _errorMessage;
-    [ObservableProperty] private bool _isRunning = true;
 
     [ObservableProperty]
     [NotifyCanExecuteChangedFor(nameof(OpenFolderCommand))]
@@ -58,7 +57,6 @@ public sealed partial class JobViewModel : ObservableObject
     {
         var failed = Job.Files.Where(file => file.State == "failed").ToList();
         Progress = Job.Progress;
-        IsRunning = Job.State is JobState.Queued or JobState.Running;
         StatusText = Job.State switch
         {
             JobState.Queued => _loc["jobs.status.queued"],
