@@ -13,5 +13,5 @@ public sealed class LinuxPlatformServices : IPlatformServices
 
     /// <summary>Opens the folder in the desktop's file manager through xdg-open.</summary>
     public void RevealInFileManager(string path) =>
-        Process.Start("xdg-open", Directory.Exists(path) ? path : Path.GetDirectoryName(path) ?? path)?.Dispose();
+        Process.Start("xdg-open", [Directory.Exists(path) ? path : Path.GetDirectoryName(path) ?? path])?.Dispose();
 }
