@@ -1,6 +1,7 @@
 using Pelritor.Core.Formats;
 using Pelritor.Core.Localization;
 using Pelritor.Core.Presets;
+using Pelritor.Engines.Watermarks;
 using Pelritor.Persistence;
 
 namespace Pelritor.Core.Conversion;
@@ -87,6 +88,8 @@ public sealed class JobQueue(ConverterCatalog catalog, IJobJournal journal, ILoc
         try
         {
             await converter.ConvertAsync(new ConversionRequest(sources, partial, preset), cancellationToken);
+            if (preset.TargetFormat == "pdf")
+                PdfWatermark.Apply(partial, preset.Watermark, cancellationToken);
             File.Move(partial, output, overwrite: true);
             taken.Add(output);
             return All("done", output);

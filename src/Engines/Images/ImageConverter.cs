@@ -2,6 +2,7 @@ using Pelritor.Core.Conversion;
 using Pelritor.Core.Formats;
 using Pelritor.Core.Models;
 using Pelritor.Core.Presets;
+using Pelritor.Engines.Watermarks;
 using SkiaSharp;
 
 namespace Pelritor.Engines.Images;
@@ -24,7 +25,7 @@ public sealed class ImageConverter : IConverter
             "webp" => (SKEncodedImageFormat.Webp, false),
             _ => (SKEncodedImageFormat.Png, false)
         };
-        using var decoded = ImageFiles.Decode(request.Sources[0]);
+        using var decoded = WatermarkRenderer.Apply(ImageFiles.Decode(request.Sources[0]), request.Preset.Watermark);
         using var flat = opaque ? ImageFiles.Flatten(decoded) : null;
         using var data = (flat ?? decoded).Encode(format, Math.Clamp(request.Preset.Quality, 1, 100));
         using var output = File.Create(request.Output);

@@ -3,6 +3,7 @@ using Pelritor.Core.Conversion;
 using Pelritor.Core.Formats;
 using Pelritor.Core.Models;
 using Pelritor.Core.Presets;
+using Pelritor.Engines.Watermarks;
 using SkiaSharp;
 
 namespace Pelritor.Engines.Images;
@@ -23,7 +24,7 @@ public sealed class TiffConverter : IConverter
         for (var page = 0; page < request.Sources.Count; page++)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using var decoded = ImageFiles.Decode(request.Sources[page]);
+            using var decoded = WatermarkRenderer.Apply(ImageFiles.Decode(request.Sources[page]), request.Preset.Watermark);
             // TIFF's extra sample is unassociated alpha, so the colours are read back unpremultiplied.
             using var bitmap = new SKBitmap(new SKImageInfo(decoded.Width, decoded.Height, SKColorType.Rgba8888, SKAlphaType.Unpremul));
             using (var image = SKImage.FromBitmap(decoded))
