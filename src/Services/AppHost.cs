@@ -44,6 +44,7 @@ public static class AppHost
             new LinuxPlatformServices());
         services.AddSingleton<ThemeService>();
         services.AddSingleton<SettingsExperienceService>();
+        services.AddSingleton<WindowService>();
         // Converters in their default order of priority.
         services.AddSingleton<IConverter, ImageConverter>();
         services.AddSingleton<IConverter, PdfConverter>();

@@ -47,6 +47,9 @@ public sealed class UserDataStore
         SettingsChanged?.Invoke(this, EventArgs.Empty);
     }
 
+    /// <summary>Writes the presets; throws IOException or UnauthorizedAccessException when the folder refuses.</summary>
+    public void SavePresets() => Save("presets.json", Presets);
+
     public Preset? FindPreset(string id) => Presets.Find(preset => preset.Id == id);
 
     private static (List<Preset> Presets, List<ToolbarProfile> Profiles) BuiltIn()

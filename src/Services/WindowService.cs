@@ -1,0 +1,38 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Pelritor.App.ViewModels;
+using Pelritor.App.Views;
+using Pelritor.Core.Localization;
+using Pelritor.Core.Presets;
+using Pelritor.Core.Settings;
+
+namespace Pelritor.App.Services;
+
+/// <summary>Opens the main window's pages and the program's dialogs.</summary>
+public sealed class WindowService(UserDataStore store, ILocalizer loc)
+{
+    /// <summary>
+    /// Edits the draft in the modal preset editor; true when it was saved into the draft, false when
+    /// cancelled with the draft unchanged. A saved draft of a stored preset is stored too.
+    /// </summary>
+    public async Task<bool> EditPresetAsync(Preset draft, Window owner)
+    {
+        var saved = await new PresetEditorWindow { DataContext = new PresetEditorViewModel(draft, loc) }.ShowDialog<bool>(owner);
+        var stored = store.Presets.FindIndex(preset => preset.Id == draft.Id);
+        if (saved && stored >= 0)
+        {
+            store.Presets[stored] = draft.Clone();
+            store.SavePresets();
+        }
+        return saved;
+    }
+
+    /// <summary>Brings the main window to the front on the page with this key.</summary>
+    public void ShowMain(string pageId)
+    {
+        App.ShowMainWindow();
+        if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime { MainWindow: MainWindow main })
+            main.Navigate(pageId);
+    }
+}
