@@ -2,6 +2,7 @@ using System.ComponentModel;
 using Avalonia.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Pelritor.App.Services;
+using Pelritor.Core.Conversion;
 using Pelritor.Core.Localization;
 using Pelritor.Core.Presets;
 using Pelritor.Engines.Watermarks;
@@ -200,7 +201,7 @@ public sealed partial class WatermarkStudioViewModel : ObservableObject, IDispos
         _after?.Dispose();
         _before = _after = null;
         OnPropertyChanged(nameof(PreviewImage));
-        PreviewError = _loc["watermark.preview.error"] + " " + error.Message;
+        PreviewError = _loc["watermark.preview.error"] + " " + (error is ConversionException named ? _loc[named.ErrorKey] : error.Message);
     }
 
     public WatermarkOptions? ApplyDraft()
