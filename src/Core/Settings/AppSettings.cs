@@ -10,6 +10,8 @@ public sealed class AppSettings
 
     public DropDockSettings? DropDock { get; set; }
 
+    public QuickMenuLayout QuickMenuLayout { get; set; }
+
     /// <summary>Converter ids in the order they are tried; those not listed follow in their own order.</summary>
     public List<string> EnginePriority { get; set; } = [];
 
