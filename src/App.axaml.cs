@@ -28,11 +28,14 @@ public partial class App : Application
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
             desktop.MainWindow = new MainWindow();
+            desktop.MainWindow.Opened += (_, _) => OpenFiles(desktop.Args ?? []);
+            AppHost.Get<DropDockService>().Start();
             _watchdog = new UiWatchdog(ping => Dispatcher.UIThread.Post(ping), AppHost.Get<ILogger<UiWatchdog>>());
             _watchdog.Start();
             desktop.Exit += (_, _) =>
             {
                 _watchdog.Dispose();
+                AppHost.Get<DropDockService>().Dispose();
                 AppHost.Stop();
             };
         }
@@ -56,5 +59,15 @@ public partial class App : Application
             window.Show();
             window.Activate();
         }
+    }
+
+    /// <summary>Opens the quick menu at the centre of the main window's screen for the files among the arguments.</summary>
+    public static void OpenFiles(IReadOnlyList<string> arguments)
+    {
+        var files = arguments.Where(ConversionService.Exists).Select(Path.GetFullPath).ToList();
+        if (files.Count == 0 || Current?.ApplicationLifetime is not IClassicDesktopStyleApplicationLifetime { MainWindow: { } window })
+            return;
+        var centre = (window.Screens.ScreenFromWindow(window) ?? window.Screens.Primary)?.WorkingArea.Center ?? window.Position;
+        AppHost.Get<RadialController>().ShowForFiles(centre.X, centre.Y, files, expanded: false);
     }
 }

@@ -106,7 +106,10 @@ internal static class Program
         }
     }
 
-    /// <summary>Answers later starts: each one is acknowledged and brings the main window forward.</summary>
+    /// <summary>
+    /// Answers later starts: each one is acknowledged and brings the main window forward, with the
+    /// quick menu for the files it was given.
+    /// </summary>
     private static async Task ListenAsync(string name, CancellationToken token)
     {
         while (!token.IsCancellationRequested)
@@ -122,7 +125,11 @@ internal static class Program
                 await writer.WriteLineAsync("ok");
                 await writer.FlushAsync(token);
                 _log.LogInformation("A second start handed over {Count} argument(s)", arguments.Length);
-                Dispatcher.UIThread.Post(App.ShowMainWindow);
+                Dispatcher.UIThread.Post(() =>
+                {
+                    App.ShowMainWindow();
+                    App.OpenFiles(arguments);
+                });
             }
             catch (OperationCanceledException)
             {
@@ -142,7 +149,8 @@ internal static class Program
             using var pipe = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut, PipeOptions.CurrentUserOnly);
             pipe.Connect(3000);
             using var writer = new StreamWriter(pipe, leaveOpen: true) { AutoFlush = true };
-            writer.WriteLine(JsonSerializer.Serialize(args));
+            // Paths are made whole here, since the running copy has another working folder.
+            writer.WriteLine(JsonSerializer.Serialize(args.Select(arg => ConversionService.Exists(arg) ? Path.GetFullPath(arg) : arg)));
             using var reader = new StreamReader(pipe, leaveOpen: true);
             return reader.ReadLine() == "ok" ? ForwardResult.Delivered : ForwardResult.NoAnswer;
         }

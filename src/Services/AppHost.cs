@@ -57,6 +57,8 @@ public static class AppHost
         services.AddSingleton<IJobJournal>(_ => new JobJournal(Path.Combine(UserDataStore.DataDirectory, "jobs")));
         services.AddSingleton<JobQueue>();
         services.AddSingleton<ConversionService>();
+        services.AddSingleton<RadialController>();
+        services.AddSingleton<DropDockService>();
         _services = services.BuildServiceProvider();
         UpdateService.Log = Get<ILoggerFactory>().CreateLogger(typeof(UpdateService).FullName!);
     }

@@ -42,29 +42,17 @@ public class QuickMenuTests
         Assert.Equal(new DonutHit(DonutHitKind.Center), DonutGeometry.HitTest(progress, new Point(232, 231)));
     }
 
-    /// <summary>An application on Skia: the headless drawing stubs of the test application do not hit-test shapes.</summary>
-    public static class SkiaApplication
+    [AvaloniaFact]
+    public void EveryOtherLayoutFindsTheEntryUnderAPoint()
     {
-        public static AppBuilder BuildAvaloniaApp() =>
-            AppBuilder.Configure<Application>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
-    }
-
-    [Fact]
-    public async Task EveryOtherLayoutFindsTheEntryUnderAPoint()
-    {
-        // Not disposed: disposing the session waits on its dispatcher for good; it ends with the run.
-        var session = HeadlessUnitTestSession.StartNew(typeof(SkiaApplication));
-        await session.Dispatch(() =>
+        foreach (var layout in Enum.GetValues<QuickMenuLayout>().Where(layout => layout != QuickMenuLayout.Donut))
         {
-            foreach (var layout in Enum.GetValues<QuickMenuLayout>().Where(layout => layout != QuickMenuLayout.Donut))
-            {
-                var size = QuickMenuGeometry.SizeFor(layout, 150);
-                var menu = QuickMenuGeometry.Create(layout, size, 150, 6, 8);
-                for (var index = 0; index < 6; index++)
-                    Assert.Equal(index, menu.IndexAt(menu.Regions[index].TextBounds.Center));
-                Assert.Equal(-1, menu.IndexAt(new Point(size.Width - 1, size.Height - 1)));
-            }
-        }, TestContext.Current.CancellationToken);
+            var size = QuickMenuGeometry.SizeFor(layout, 150);
+            var menu = QuickMenuGeometry.Create(layout, size, 150, 6, 8);
+            for (var index = 0; index < 6; index++)
+                Assert.Equal(index, menu.IndexAt(menu.Regions[index].TextBounds.Center));
+            Assert.Equal(-1, menu.IndexAt(new Point(size.Width - 1, size.Height - 1)));
+        }
     }
 
     [AvaloniaFact]

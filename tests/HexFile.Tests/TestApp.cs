@@ -16,6 +16,7 @@ public static class TestApp
     public static AppBuilder BuildAvaloniaApp()
     {
         UserDataStore.OverrideDirectory = Directory.CreateTempSubdirectory("hexfile-tests-").FullName;
-        return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        // Drawn with Skia, as the program is: the headless stand-in for drawing does not hit-test shapes.
+        return AppBuilder.Configure<App>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
     }
 }
