@@ -61,6 +61,13 @@ public partial class App : Application
         }
     }
 
+    /// <summary>Ends the program as closing its main window does.</summary>
+    public static void Quit()
+    {
+        if (Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+            desktop.Shutdown();
+    }
+
     /// <summary>Opens the quick menu at the centre of the main window's screen for the files among the arguments.</summary>
     public static void OpenFiles(IReadOnlyList<string> arguments)
     {

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Pelritor.App.ViewModels.Pages;
 using Pelritor.Core.Conversion;
 using Pelritor.Core.Localization;
 using Pelritor.Core.Platform;
@@ -59,6 +60,8 @@ public static class AppHost
         services.AddSingleton<ConversionService>();
         services.AddSingleton<RadialController>();
         services.AddSingleton<DropDockService>();
+        services.AddSingleton<ElevationService>();
+        services.AddTransient<HomePageViewModel>();
         _services = services.BuildServiceProvider();
         UpdateService.Log = Get<ILoggerFactory>().CreateLogger(typeof(UpdateService).FullName!);
     }

@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.Input;
 using Pelritor.Core.Conversion;
 using Pelritor.Core.Localization;
 using Pelritor.Core.Platform;
+using Pelritor.Persistence;
 
 namespace Pelritor.App.ViewModels;
 
@@ -53,6 +54,9 @@ public sealed partial class JobViewModel : ObservableObject
             _platform.RevealInFileManager(folder);
     }
 
+    /// <summary>What went wrong with a file: the detail the converter gave, else the text of its error.</summary>
+    public static string FailureText(StoredJobFile file, ILocalizer loc) => file.ErrorDetail ?? loc[file.ErrorKey ?? "errors.conversion_failed"];
+
     private void Update()
     {
         var failed = Job.Files.Where(file => file.State == "failed").ToList();
@@ -68,8 +72,7 @@ public sealed partial class JobViewModel : ObservableObject
         };
         HasError = failed.Count > 0;
         ErrorMessage = HasError
-            ? string.Join(Environment.NewLine, failed.Select(file =>
-                Path.GetFileName(file.SourcePath) + ": " + (file.ErrorDetail ?? _loc[file.ErrorKey ?? "errors.conversion_failed"])))
+            ? string.Join(Environment.NewLine, failed.Select(file => Path.GetFileName(file.SourcePath) + ": " + FailureText(file, _loc)))
             : null;
         CanOpenFolder = OutputFolder is not null;
     }

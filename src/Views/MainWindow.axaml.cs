@@ -2,6 +2,8 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
 using Pelritor.App.Services;
+using Pelritor.App.ViewModels.Pages;
+using Pelritor.App.Views.Pages;
 using Pelritor.Core.Localization;
 
 namespace Pelritor.App.Views;
@@ -12,7 +14,10 @@ public sealed record NavigationItem(string Key, string Title, IImage? Icon);
 public partial class MainWindow : Window
 {
     /// <summary>The pages in navigation order, each made the first time it is shown.</summary>
-    private static readonly (string Key, Func<Control> Create)[] Pages = [];
+    private static readonly (string Key, Func<Control> Create)[] Pages =
+    [
+        ("home", () => new HomePage { DataContext = AppHost.Get<HomePageViewModel>() })
+    ];
 
     private readonly Dictionary<string, Control> _pages = [];
     private readonly Size _minimum;

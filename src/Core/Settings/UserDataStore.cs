@@ -11,6 +11,7 @@ namespace Pelritor.Core.Settings;
 public sealed class UserDataStore
 {
     private const string SettingsFile = "settings.json";
+    private const string HistoryFile = "history.json";
 
     private static readonly JsonSerializerOptions Json = new() { WriteIndented = true };
 
@@ -20,6 +21,7 @@ public sealed class UserDataStore
         var builtIn = BuiltIn();
         Presets = Load<List<Preset>>("presets.json") ?? builtIn.Presets;
         Profiles = Load<List<ToolbarProfile>>("profiles.json") ?? builtIn.Profiles;
+        History = Load<List<string>>(HistoryFile) ?? [];
     }
 
     /// <summary>Another data folder, for a portable copy or a test; null uses the default.</summary>
@@ -37,6 +39,9 @@ public sealed class UserDataStore
 
     public List<ToolbarProfile> Profiles { get; }
 
+    /// <summary>The ids of the jobs the home page lists as recent conversions, newest first.</summary>
+    public List<string> History { get; }
+
     /// <summary>Raised after every successful <see cref="SaveSettings"/>.</summary>
     public event EventHandler? SettingsChanged;
 
@@ -49,6 +54,9 @@ public sealed class UserDataStore
 
     /// <summary>Writes the presets; throws IOException or UnauthorizedAccessException when the folder refuses.</summary>
     public void SavePresets() => Save("presets.json", Presets);
+
+    /// <summary>Writes the recent conversions' list; throws IOException or UnauthorizedAccessException when the folder refuses.</summary>
+    public void SaveHistory() => Save(HistoryFile, History);
 
     public Preset? FindPreset(string id) => Presets.Find(preset => preset.Id == id);
 

@@ -14,4 +14,13 @@ public sealed class LinuxPlatformServices : IPlatformServices
     /// <summary>Opens the folder in the desktop's file manager through xdg-open.</summary>
     public void RevealInFileManager(string path) =>
         Process.Start("xdg-open", [Directory.Exists(path) ? path : Path.GetDirectoryName(path) ?? path])?.Dispose();
+
+    public void OpenUrl(Uri url) => Process.Start("xdg-open", [url.AbsoluteUri])?.Dispose();
+
+    /// <summary>X11 lets any program follow the mouse and keys: there is nothing to give.</summary>
+    public bool NeedsAccessibilityPermission => false;
+
+    public void OpenAccessibilitySettings()
+    {
+    }
 }

@@ -1,0 +1,64 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Pelritor.App.Services;
+using Pelritor.Core.Localization;
+using Pelritor.Core.Platform;
+using Pelritor.Persistence;
+
+namespace Pelritor.App.ViewModels;
+
+/// <summary>A file that failed in a recent conversion, with what went wrong.</summary>
+public sealed record FailureItem(string Name, string Message);
+
+/// <summary>A finished conversion in the home page's recent list, read from the job's journal entry.</summary>
+public sealed partial class HistoryItemViewModel : ObservableObject
+{
+    private readonly StoredJob _job;
+    private readonly IPlatformServices _platform;
+    private readonly ConversionService _conversions;
+
+    [ObservableProperty] private bool _isFailuresExpanded;
+
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(RetryCommand))]
+    private bool _canRetry;
+
+    public HistoryItemViewModel(StoredJob job, ILocalizer loc, IPlatformServices platform, ConversionService conversions)
+    {
+        _job = job;
+        _platform = platform;
+        _conversions = conversions;
+        var failed = job.Files.Where(file => file.State == "failed").ToList();
+        Title = loc.Format("home.history_title", job.PresetName, job.SourceFiles.Count);
+        OutputFolder = job.Outputs.Select(Path.GetDirectoryName).FirstOrDefault(Directory.Exists);
+        DestinationPath = OutputFolder ?? job.Preset.Output.Folder ?? Path.GetDirectoryName(job.SourceFiles.FirstOrDefault()) ?? "";
+        CompletedText = job.UpdatedAt.LocalDateTime.ToString("g");
+        Failures = failed.Select(file => new FailureItem(Path.GetFileName(file.SourcePath), JobViewModel.FailureText(file, loc))).ToList();
+        FailureSummary = job.ErrorSummary ?? "";
+        _canRetry = Failures.Count > 0;
+    }
+
+    public string Id => _job.Id;
+    public string Title { get; }
+    public string DestinationPath { get; }
+    public string CompletedText { get; }
+    public IReadOnlyList<FailureItem> Failures { get; }
+    public bool HasFailures => Failures.Count > 0;
+    public string FailureSummary { get; }
+    public string? OutputFolder { get; }
+    public bool CanOpenFolder => OutputFolder is not null;
+
+    [RelayCommand(CanExecute = nameof(CanOpenFolder))]
+    private void OpenFolder() => _platform.RevealInFileManager(OutputFolder!);
+
+    /// <summary>Converts the failed files again with the job's recipe; its outcome becomes a new entry.</summary>
+    [RelayCommand(CanExecute = nameof(CanRetry))]
+    private void Retry()
+    {
+        CanRetry = false;
+        _conversions.Retry(_job.Files.Where(file => file.State == "failed").Select(file => file.SourcePath).ToList(), _job.Preset);
+    }
+
+    [RelayCommand]
+    private void ToggleFailures() => IsFailuresExpanded = !IsFailuresExpanded;
+}

@@ -1,0 +1,95 @@
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Pelritor.App.Services;
+using Pelritor.App.ViewModels;
+using Pelritor.App.ViewModels.Pages;
+using Pelritor.Persistence;
+using SkiaSharp;
+
+namespace Pelritor.App.Tests;
+
+/// <summary>The home page's view model as the main window makes it.</summary>
+public class HomePageTests
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("hexfile-home-").FullName;
+
+    private string Picture(string name)
+    {
+        using var bitmap = new SKBitmap(24, 24);
+        bitmap.Erase(SKColors.Orange);
+        var path = Path.Combine(_folder, name);
+        using var data = bitmap.Encode(SKEncodedImageFormat.Png, 100);
+        File.WriteAllBytes(path, data.ToArray());
+        return path;
+    }
+
+    /// <summary>Converts the selection and waits until its job heads the recent list.</summary>
+    private static async Task<HistoryItemViewModel> Convert(HomePageViewModel vm)
+    {
+        vm.SelectedRecipe = vm.Recipes.Single(recipe => recipe.Preset.Id == "to-png");
+        await vm.ConvertCommand.ExecuteAsync(null);
+        return await Entry(vm, vm.ActiveJob!.Job.Id);
+    }
+
+    private static async Task<HistoryItemViewModel> Entry(HomePageViewModel vm, string jobId)
+    {
+        for (var wait = 0; wait < 300 && vm.RecentHistory.FirstOrDefault()?.Id != jobId; wait++)
+        {
+            await Task.Delay(20);
+            Dispatcher.UIThread.RunJobs();
+        }
+        return vm.RecentHistory.First(item => item.Id == jobId);
+    }
+
+    [AvaloniaFact]
+    public async Task PicturesConvertIntoTheChosenFolderAndUnknownFormatsAreNamed()
+    {
+        var vm = AppHost.Get<HomePageViewModel>();
+        var destination = Path.Combine(_folder, "out");
+        File.WriteAllText(Path.Combine(_folder, "notes.xyz"), "?");
+
+        vm.AddSelectedFiles([Picture("a.png"), Picture("b.png"), Path.Combine(_folder, "notes.xyz")]);
+        Assert.Equal(["a.png", "b.png"], vm.SelectedFiles.Select(file => file.Name));
+        Assert.True(vm.HasFormatRequest);
+        Assert.Contains(".xyz", vm.StatusMessage);
+        vm.SetDestination(destination);
+        var entry = await Convert(vm);
+
+        Assert.True(File.Exists(Path.Combine(destination, "a.png")) && File.Exists(Path.Combine(destination, "b.png")));
+        Assert.Equal(destination, entry.DestinationPath);
+        Assert.False(entry.HasFailures);
+        Assert.Equal(vm.ActiveJob!.StatusText, vm.StatusMessage);
+    }
+
+    [AvaloniaFact]
+    public async Task AFailedFileIsListedAndRetriedAndTheHistoryLastsUntilCleared()
+    {
+        var vm = AppHost.Get<HomePageViewModel>();
+        var broken = Path.Combine(_folder, "broken.png");
+        File.WriteAllText(broken, "not a picture");
+        vm.AddSelectedFiles([broken, Picture("fine.png")]);
+        vm.SetDestination(Path.Combine(_folder, "out"));
+
+        var entry = await Convert(vm);
+        Assert.Equal([new FailureItem("broken.png", "The picture cannot be read.")], entry.Failures);
+        File.Delete(broken);
+        Picture("broken.png");
+        entry.RetryCommand.Execute(null);
+        Assert.False(entry.CanRetry);
+        var retried = vm.RecentHistory.Count;
+        for (var wait = 0; wait < 300 && vm.RecentHistory.Count == retried; wait++)
+        {
+            await Task.Delay(20);
+            Dispatcher.UIThread.RunJobs();
+        }
+        Assert.False(vm.RecentHistory[0].HasFailures);
+        Assert.True(File.Exists(Path.Combine(_folder, "out", "broken.png")));
+
+        var reopened = AppHost.Get<HomePageViewModel>();
+        Assert.Equal(vm.RecentHistory.Select(item => item.Id), reopened.RecentHistory.Select(item => item.Id));
+        reopened.ClearHistoryCommand.Execute(null);
+        Assert.True(reopened.HasNoHistory);
+        Assert.Empty(AppHost.Get<HomePageViewModel>().RecentHistory);
+        Assert.Contains(AppHost.Get<IJobJournal>().ReadRecent(500), job => job.Id == entry.Id);
+    }
+}
