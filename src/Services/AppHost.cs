@@ -62,6 +62,7 @@ public static class AppHost
         services.AddSingleton<DropDockService>();
         services.AddSingleton<ElevationService>();
         services.AddTransient<HomePageViewModel>();
+        services.AddSingleton<ThemePageViewModel>();
         _services = services.BuildServiceProvider();
         UpdateService.Log = Get<ILoggerFactory>().CreateLogger(typeof(UpdateService).FullName!);
     }

@@ -16,7 +16,8 @@ public partial class MainWindow : Window
     /// <summary>The pages in navigation order, each made the first time it is shown.</summary>
     private static readonly (string Key, Func<Control> Create)[] Pages =
     [
-        ("home", () => new HomePage { DataContext = AppHost.Get<HomePageViewModel>() })
+        ("home", () => new HomePage { DataContext = AppHost.Get<HomePageViewModel>() }),
+        ("theme", () => new ThemePage { DataContext = AppHost.Get<ThemePageViewModel>() })
     ];
 
     private readonly Dictionary<string, Control> _pages = [];
