@@ -71,8 +71,10 @@ public sealed class ConversionJob(IReadOnlyList<string> sources, Preset preset)
                 : Files.Any(file => file.State == "failed") ? JobState.Failed
                 : JobState.Completed;
         });
-        _completion.TrySetResult();
     }
+
+    /// <summary>Ends <see cref="Completion"/>, once the job's end is in the journal.</summary>
+    internal void Complete() => _completion.TrySetResult();
 
     /// <summary>The journal's record of the job as it stands.</summary>
     internal StoredJob ToStored(ILocalizer loc) => new()

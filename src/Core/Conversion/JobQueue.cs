@@ -56,6 +56,7 @@ public sealed class JobQueue(ConverterCatalog catalog, IJobJournal journal, ILoc
             Save(job);
             Interlocked.Decrement(ref _waiting);
             JobFinished?.Invoke(this, job);
+            job.Complete();
         }
     }
 
