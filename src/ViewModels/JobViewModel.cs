@@ -47,6 +47,11 @@ public sealed partial class JobViewModel : ObservableObject
 
     public void Cancel() => Job.Cancel();
 
+    /// <summary>One line a failed file: its name and its error, as the pages of jobs show them.</summary>
+    public static string FailureLines(IEnumerable<StoredJobFile> failed, ILocalizer loc) =>
+        string.Join(Environment.NewLine, failed.Select(file =>
+            Path.GetFileName(file.SourcePath) + ": " + FailureText(file, loc)));
+
     [RelayCommand(CanExecute = nameof(CanOpenFolder))]
     private void OpenFolder()
     {
@@ -71,9 +76,7 @@ public sealed partial class JobViewModel : ObservableObject
             _ => _loc["jobs.status.cancelled"]
         };
         HasError = failed.Count > 0;
-        ErrorMessage = HasError
-            ? string.Join(Environment.NewLine, failed.Select(file => Path.GetFileName(file.SourcePath) + ": " + FailureText(file, _loc)))
-            : null;
+        ErrorMessage = HasError ? FailureLines(failed, _loc) : null;
         CanOpenFolder = OutputFolder is not null;
     }
 }

@@ -17,6 +17,7 @@ public partial class MainWindow : Window
     private static readonly (string Key, Func<Control> Create)[] Pages =
     [
         ("home", () => new HomePage { DataContext = AppHost.Get<HomePageViewModel>() }),
+        ("jobs", () => new JobsPage()),
         ("theme", () => new ThemePage { DataContext = AppHost.Get<ThemePageViewModel>() })
     ];
 

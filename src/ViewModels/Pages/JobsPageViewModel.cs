@@ -33,10 +33,9 @@ public sealed partial class StoredJobItemViewModel : ObservableObject
         // A recovery id already stored on the job counts as sent, so a reload never offers a
         // second retry.
         _recoverySent = recoverySent || job.RecoveryJobId != null;
-        var preset = job.Preset;
         // These presets combine every source into one output, so retrying only some files would
         // produce an incomplete result.
-        _aggregate = preset.Pdf.MergeIntoSingle || preset.Image.MultiPageTiff || preset.Archive.CombineIntoOne;
+        _aggregate = job.Preset.CombinesSources;
         ExistingPendingSources = job.PendingSources.Where(ConversionService.Exists)
             .Distinct(FileSystemPaths.Comparer).ToList();
         OutputFolder = job.Outputs.Select(FolderFor).FirstOrDefault(folder => folder != null);
@@ -45,8 +44,7 @@ public sealed partial class StoredJobItemViewModel : ObservableObject
         var failures = job.Files.Where(file => file.State == "failed").Take(3).ToList();
         _error = failures.Count == 0
             ? job.ErrorSummary
-            : string.Join(Environment.NewLine, failures.Select(file => Path.GetFileName(file.SourcePath) + ": " +
-                (file.ErrorDetail ?? loc[file.ErrorKey ?? "jobs.state.failed"])));
+            : JobViewModel.FailureLines(failures, loc);
     }
 
     public StoredJob Job { get; }
@@ -221,7 +219,7 @@ public sealed partial class JobsPageViewModel : ObservableObject, IFitsWindowHei
             // A retry has no user to ask, so conflicts fall back to renaming.
             if (preset.Output.Conflict == ConflictPolicy.Ask) preset.Output.Conflict = ConflictPolicy.Rename;
             // Same partial-merge rule as PartialAggregate, applied to the fresh source list.
-            if ((preset.Pdf.MergeIntoSingle || preset.Image.MultiPageTiff || preset.Archive.CombineIntoOne) &&
+            if (preset.CombinesSources &&
                 sources.Count < item.Job.SourceFiles.Distinct(FileSystemPaths.Comparer).Count())
             {
                 ErrorMessage = _loc["jobs.aggregate_recovery_hint"];
