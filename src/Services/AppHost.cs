@@ -46,6 +46,7 @@ public static class AppHost
         services.AddSingleton<ThemeService>();
         services.AddSingleton<SettingsExperienceService>();
         services.AddSingleton<WindowService>();
+        services.AddSingleton<HelpContentService>();
         // Converters in their default order of priority.
         services.AddSingleton<IConverter, ImageConverter>();
         services.AddSingleton<IConverter, PdfConverter>();

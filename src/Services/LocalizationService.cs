@@ -32,6 +32,9 @@ public sealed class LocalizationService : ILocalizer
 
     public string Language => Languages[0].Culture;
 
+    /// <summary>Only English ships, so the language never changes and no handler is kept.</summary>
+    public event EventHandler? LanguageChanged { add { } remove { } }
+
     public string this[string key] => _strings.TryGetValue(key, out var text) ? text : key;
 
     public string Format(string key, params object[] args) => string.Format(CultureInfo.CurrentCulture, this[key], args);

@@ -1,7 +1,9 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Interactivity;
 using Avalonia.Media;
 using Pelritor.App.Services;
+using Pelritor.App.ViewModels;
 using Pelritor.App.ViewModels.Pages;
 using Pelritor.App.Views.Pages;
 using Pelritor.Core.Localization;
@@ -23,6 +25,7 @@ public partial class MainWindow : Window
 
     private readonly Dictionary<string, Control> _pages = [];
     private readonly Size _minimum;
+    private readonly HelpTourViewModel _tour;
 
     public MainWindow()
     {
@@ -30,6 +33,9 @@ public partial class MainWindow : Window
         _minimum = new Size(MinWidth, MinHeight);
         DataContext = AppHost.Get<SettingsExperienceService>();
         Motion.Track(this);
+        _tour = new HelpTourViewModel(AppHost.Get<HelpContentService>(), key => Navigate(key!));
+        TourPanel.DataContext = _tour;
+        Closed += (_, _) => _tour.Dispose();
         ShowNavigation();
         Navigation.SelectionChanged += (_, _) =>
         {
@@ -58,6 +64,17 @@ public partial class MainWindow : Window
         PageHost.Content = content;
         Navigation.SelectedItem = Navigation.Items.OfType<NavigationItem>().FirstOrDefault(item => item.Key == key);
     }
+
+    /// <summary>Opens the help center on the topic of the page shown.</summary>
+    private void OnHelp(object? sender, RoutedEventArgs e)
+    {
+        var help = new HelpCenterWindow { DataContext = new HelpCenterViewModel(AppHost.Get<HelpContentService>(), CurrentPage) };
+        help.TourRequested += (_, _) => _tour.Start(CurrentPage);
+        help.PageRequested += AppHost.Get<WindowService>().ShowMain;
+        help.Show(this);
+    }
+
+    private string? CurrentPage => (Navigation.SelectedItem as NavigationItem)?.Key;
 
     private void ShowNavigation()
     {

@@ -6,6 +6,9 @@ public interface ILocalizer
     /// <summary>Culture code of the active language, such as "en".</summary>
     string Language { get; }
 
+    /// <summary>Raised when the active language changes.</summary>
+    event EventHandler? LanguageChanged;
+
     /// <summary>The text for the key, or the key itself when there is none.</summary>
     string this[string key] { get; }
 
