@@ -18,6 +18,15 @@ public partial class App : Application
 
     public override void OnFrameworkInitializationCompleted()
     {
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime { Args: { } arguments } probe
+            && arguments.Contains(Program.BackdropProbeSwitch))
+        {
+            // The probe stands alone: no services, no main window, no drop dock.
+            probe.MainWindow = new BackdropProbeWindow();
+            base.OnFrameworkInitializationCompleted();
+            return;
+        }
+
         AppHost.Start();
         var store = AppHost.Get<UserDataStore>();
         var localizer = AppHost.Get<ILocalizer>();

@@ -20,6 +20,12 @@ internal static class Program
     private static CancellationTokenSource? _listening;
     private static ILogger _log = Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance;
 
+    /// <summary>The uninstaller's switch: remove what the program registered and downloaded, then exit.</summary>
+    public const string UninstallCleanupSwitch = "--uninstall-cleanup";
+
+    /// <summary>Opens the backdrop probe alone, beside a running copy, to check translucent surfaces over it.</summary>
+    public const string BackdropProbeSwitch = "--backdrop-probe";
+
     public static ElevationState Elevation { get; private set; } = new(false, false);
 
     /// <summary>One copy runs per data folder; the pipe that reaches it is named after the folder.</summary>
@@ -40,6 +46,11 @@ internal static class Program
             Elevation,
             StartupDiagnostics.OperatingSystemText(),
             args.Length));
+
+        if (args.Contains(UninstallCleanupSwitch))
+            return UninstallCleanup.Run() ? 0 : 1;
+        if (args.Contains(BackdropProbeSwitch))
+            return BuildAvaloniaApp().StartWithClassicDesktopLifetime(args);
 
         if (!ClaimInstance())
         {

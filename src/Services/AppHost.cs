@@ -64,6 +64,7 @@ public static class AppHost
         services.AddSingleton<ElevationService>();
         services.AddTransient<HomePageViewModel>();
         services.AddSingleton<ThemePageViewModel>();
+        services.AddTransient<AboutPageViewModel>();
         _services = services.BuildServiceProvider();
         UpdateService.Log = Get<ILoggerFactory>().CreateLogger(typeof(UpdateService).FullName!);
     }

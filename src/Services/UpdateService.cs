@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 
@@ -46,6 +48,36 @@ public static class UpdateService
             return false;
         var parts = uri.AbsolutePath.Trim('/').Split('/');
         return parts.Length == 2 && parts.All(part => part.Length > 0 && part.All(c => char.IsAsciiLetterOrDigit(c) || c is '-' or '_' or '.'));
+    }
+
+    /// <summary>
+    /// The client updates are fetched with: it follows no redirect and decompresses nothing, so
+    /// what arrives is what was signed. With <paramref name="server"/> set, connections to the
+    /// update host are made to that address; its certificate must still be trusted for the host.
+    /// </summary>
+    internal static HttpClient CreateHttpClient(string? server)
+    {
+        var handler = new SocketsHttpHandler { AllowAutoRedirect = false, AutomaticDecompression = DecompressionMethods.None };
+        if (Uri.TryCreate(server, UriKind.Absolute, out var address))
+        {
+            var updateHost = new Uri(SignedUpdateManifest.ManifestUrl).Host;
+            handler.ConnectCallback = async (context, cancellationToken) =>
+            {
+                var endpoint = context.DnsEndPoint.Host == updateHost ? new DnsEndPoint(address.Host, address.Port) : context.DnsEndPoint;
+                var socket = new Socket(SocketType.Stream, ProtocolType.Tcp) { NoDelay = true };
+                try
+                {
+                    await socket.ConnectAsync(endpoint, cancellationToken);
+                    return new NetworkStream(socket, ownsSocket: true);
+                }
+                catch
+                {
+                    socket.Dispose();
+                    throw;
+                }
+            };
+        }
+        return new HttpClient(handler);
     }
 
     private static bool IsPrerelease(string text) => text.Split('+')[0].Contains('-', StringComparison.Ordinal);

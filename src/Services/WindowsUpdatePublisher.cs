@@ -24,6 +24,7 @@ internal sealed class WindowsUpdatePublisher : IUpdatePublisherVerifier
         if (!OperatingSystem.IsWindows())
         {
             reason = "Windows Authenticode verification is only available on Windows.";
+            UpdateService.Diagnostics(reason);
             return false;
         }
 

@@ -20,7 +20,8 @@ public partial class MainWindow : Window
     [
         ("home", () => new HomePage { DataContext = AppHost.Get<HomePageViewModel>() }),
         ("jobs", () => new JobsPage()),
-        ("theme", () => new ThemePage { DataContext = AppHost.Get<ThemePageViewModel>() })
+        ("theme", () => new ThemePage { DataContext = AppHost.Get<ThemePageViewModel>() }),
+        ("about", () => new AboutPage { DataContext = AppHost.Get<AboutPageViewModel>() })
     ];
 
     private readonly Dictionary<string, Control> _pages = [];

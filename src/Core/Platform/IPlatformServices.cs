@@ -17,4 +17,10 @@ public interface IPlatformServices
 
     /// <summary>Opens the system settings where that permission is given.</summary>
     void OpenAccessibilitySettings();
+
+    /// <summary>Adds the file manager's "convert with" entry for the program, or removes it.</summary>
+    void SetContextMenu(bool enabled, string executable, string label);
+
+    /// <summary>Starts the program when the user signs in, or stops doing so.</summary>
+    void SetStartWithSystem(bool enabled, string executable);
 }

@@ -23,6 +23,12 @@ public sealed class AppSettings
     public bool LibreOfficeForHwp { get; set; } = true;
     public bool LibreOfficeForDocuments { get; set; } = true;
     public bool LibreOfficeForSheets { get; set; } = true;
+
+    /// <summary>
+    /// Where connections to the update host go instead, as https://host:port (a stand-in of it);
+    /// null reaches the update host itself. The addresses, TLS and signatures are checked as ever.
+    /// </summary>
+    public string? UpdateServer { get; set; }
 }
 
 /// <summary>The floating drop button: whether it shows and where it was left.</summary>
