@@ -19,9 +19,9 @@ public partial class QuickMenuAppearanceEditor : UserControl
         Patterns = new[] { "*.png", "*.webp" }
     };
 
-    private static readonly FilePickerFileType ThemeType = new("AlsaZa")
+    private static readonly FilePickerFileType ThemeType = new("Hex File")
     {
-        Patterns = new[] { "*.alsaza-theme", "*.zip" }
+        Patterns = new[] { "*.hexfile-theme", "*.zip" }
     };
 
     public QuickMenuAppearanceEditor() { InitializeComponent(); }
@@ -65,8 +65,8 @@ public partial class QuickMenuAppearanceEditor : UserControl
         if (TopLevel.GetTopLevel(this) is not { } topLevel) return;
         var file = await topLevel.StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
         {
-            SuggestedFileName = "AlsaZa-theme.alsaza-theme",
-            DefaultExtension = "alsaza-theme",
+            SuggestedFileName = "HexFile-theme.hexfile-theme",
+            DefaultExtension = "hexfile-theme",
             FileTypeChoices = new[] { ThemeType }
         });
         var path = file?.TryGetLocalPath();

@@ -59,12 +59,15 @@ public static class AppHost
         services.AddSingleton<IJobJournal>(_ => new JobJournal(Path.Combine(UserDataStore.DataDirectory, "jobs")));
         services.AddSingleton<JobQueue>();
         services.AddSingleton<ConversionService>();
+        services.AddSingleton(_ => QuickMenuAppearanceLibrary.Load());
+        services.AddSingleton(_ => AppearanceCapabilities.Probe());
         services.AddSingleton<RadialController>();
         services.AddSingleton<DropDockService>();
         services.AddSingleton<ElevationService>();
         services.AddTransient<HomePageViewModel>();
         services.AddSingleton<ThemePageViewModel>();
         services.AddTransient<AboutPageViewModel>();
+        services.AddTransient<ToolbarPageViewModel>();
         _services = services.BuildServiceProvider();
         UpdateService.Log = Get<ILoggerFactory>().CreateLogger(typeof(UpdateService).FullName!);
     }

@@ -14,10 +14,11 @@ namespace Pelritor.App.Services;
 
 /// <summary>
 /// The quick menu: a borderless window around a point that offers the recipes of the profile made
-/// for the files, converts the files with the one chosen and shows the job in its ring.
+/// for the files, drawn with the saved appearance and layout, converts the files with the one
+/// chosen and shows the job in its ring.
 /// </summary>
 public sealed class RadialController(UserDataStore store, ILocalizer loc, ConverterCatalog catalog,
-    ConversionService conversions, WindowService windows)
+    ConversionService conversions, WindowService windows, QuickMenuAppearanceLibrary appearances)
 {
     private Window? _window;
     private IReadOnlyList<string> _files = [];
@@ -34,10 +35,12 @@ public sealed class RadialController(UserDataStore store, ILocalizer loc, Conver
         _running = [];
         var items = ItemsFor(files);
         var kinds = files.Select(file => FormatRegistry.ExtensionOf(file).ToUpperInvariant()).Distinct().ToList();
+        var appearance = appearances.Current;
         var menu = Menu = new DonutMenu
         {
             Items = items,
             Layout = store.Settings.QuickMenuLayout,
+            Appearance = appearance,
             GroupsExpanded = expanded,
             ButtonColor = Color.TryParse(store.Settings.Theme.Accent, out var accent) ? accent : Color.Parse("#7F77DD"),
             CenterTitle = items.Count == 0 ? loc["quickmenu.empty"]
@@ -49,7 +52,9 @@ public sealed class RadialController(UserDataStore store, ILocalizer loc, Conver
             Title = loc["quickmenu.title"],
             WindowDecorations = WindowDecorations.None,
             Background = Brushes.Transparent,
-            TransparencyLevelHint = [WindowTransparencyLevel.Transparent],
+            TransparencyLevelHint = appearance is { LayeredEnabled: true, DesktopBlur: true, BackdropBlur: > 0 }
+                ? [WindowTransparencyLevel.Blur, WindowTransparencyLevel.Transparent]
+                : [WindowTransparencyLevel.Transparent],
             Topmost = true,
             ShowInTaskbar = false,
             CanResize = false,
@@ -116,8 +121,9 @@ public sealed class RadialController(UserDataStore store, ILocalizer loc, Conver
     }
 
     /// <summary>
-    /// The recipes and groups that take every file, from the first profile that has any, else
-    /// from the profile for all kinds; a recipe whose engine is missing shows, disabled.
+    /// The recipes and groups that take every file, from the active profile if it has any, else
+    /// from the first profile that has any, else from the profile for all kinds; a recipe whose
+    /// engine is missing shows, disabled.
     /// </summary>
     internal IReadOnlyList<DonutItem> ItemsFor(IReadOnlyList<string> files)
     {
@@ -149,7 +155,8 @@ public sealed class RadialController(UserDataStore store, ILocalizer loc, Conver
         List<DonutItem> ItemsOf(Core.Profiles.ToolbarProfile profile) =>
             profile.PresetIds.Select(store.FindPreset).OfType<Preset>().Select(Item).OfType<DonutItem>().ToList();
 
-        var made = store.Profiles.Where(profile => !profile.IsFallback).Select(ItemsOf).FirstOrDefault(items => items.Count > 0);
+        var made = store.Profiles.Where(profile => profile.Id == store.Settings.ActiveProfileId)
+            .Concat(store.Profiles.Where(profile => !profile.IsFallback)).Select(ItemsOf).FirstOrDefault(items => items.Count > 0);
         return made ?? store.Profiles.Where(profile => profile.IsFallback).Select(ItemsOf).FirstOrDefault() ?? [];
     }
 }

@@ -28,6 +28,10 @@ public sealed class WindowService(UserDataStore store, ILocalizer loc)
         return saved;
     }
 
+    /// <summary>Edits a group in the modal group editor; true when it was applied or deleted, false when cancelled.</summary>
+    public Task<bool> EditGroupAsync(GroupEditorViewModel editor, Window owner) =>
+        new GroupEditorWindow { DataContext = editor }.ShowDialog<bool>(owner);
+
     /// <summary>Brings the main window to the front on the page with this key.</summary>
     public void ShowMain(string pageId)
     {

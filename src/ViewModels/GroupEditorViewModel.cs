@@ -9,6 +9,9 @@ using Pelritor.Core.Settings;
 
 namespace Pelritor.App.ViewModels;
 
+/// <summary>A preset in a group, with its name and the format it makes.</summary>
+public sealed record GroupMember(string PresetId, string Name, string Caption);
+
 /// <summary>
 /// Lets you provide a group of several presets and run them one after another, under a single
 /// toolbar button. The group is a <see cref="Preset"/> with <see cref="PresetKind.Group"/> and

@@ -12,6 +12,9 @@ public sealed class AppSettings
 
     public QuickMenuLayout QuickMenuLayout { get; set; }
 
+    /// <summary>The profile the quick menu offers first; null leaves the choice to the files.</summary>
+    public string? ActiveProfileId { get; set; }
+
     /// <summary>Converter ids in the order they are tried; those not listed follow in their own order.</summary>
     public List<string> EnginePriority { get; set; } = [];
 

@@ -55,6 +55,9 @@ public sealed class UserDataStore
     /// <summary>Writes the presets; throws IOException or UnauthorizedAccessException when the folder refuses.</summary>
     public void SavePresets() => Save("presets.json", Presets);
 
+    /// <summary>Writes the profiles; throws IOException or UnauthorizedAccessException when the folder refuses.</summary>
+    public void SaveProfiles() => Save("profiles.json", Profiles);
+
     /// <summary>Writes the recent conversions' list; throws IOException or UnauthorizedAccessException when the folder refuses.</summary>
     public void SaveHistory() => Save(HistoryFile, History);
 
