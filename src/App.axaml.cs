@@ -38,6 +38,7 @@ public partial class App : Application
         {
             desktop.MainWindow = new MainWindow();
             desktop.MainWindow.Opened += (_, _) => OpenFiles(desktop.Args ?? []);
+            desktop.MainWindow.Opened += async (_, _) => await OfferEngineSetupAsync(store);
             AppHost.Get<DropDockService>().Start();
             _watchdog = new UiWatchdog(ping => Dispatcher.UIThread.Post(ping), AppHost.Get<ILogger<UiWatchdog>>());
             _watchdog.Start();
@@ -56,6 +57,18 @@ public partial class App : Application
             var theme = store.Settings.Theme;
             AppHost.Get<ThemeService>().Apply(theme, localizer.Language, theme.Custom);
         }
+    }
+
+    /// <summary>
+    /// Opens the engine setup window once the package server has answered, while recommended tools
+    /// are pending and until the window was closed once.
+    /// </summary>
+    private static async Task OfferEngineSetupAsync(UserDataStore store)
+    {
+        var downloads = AppHost.Get<EngineDownloadService>();
+        await downloads.IndexLoaded;
+        if (!store.Settings.EngineSetupClosed && EngineRecommendationPolicy.Pending(downloads.Packages).Count > 0)
+            AppHost.Get<WindowService>().ShowEngineSetup();
     }
 
     /// <summary>Brings the main window to the front, as when a second start hands over to this one.</summary>

@@ -58,6 +58,8 @@ public static class AppHost
         services.AddSingleton<ConverterCatalog>();
         services.AddSingleton<IJobJournal>(_ => new JobJournal(Path.Combine(UserDataStore.DataDirectory, "jobs")));
         services.AddSingleton<JobQueue>();
+        services.AddSingleton<MemoryTrimmer>();
+        services.AddSingleton<EngineDownloadService>();
         services.AddSingleton<ConversionService>();
         services.AddSingleton(_ => QuickMenuAppearanceLibrary.Load());
         services.AddSingleton(_ => AppearanceCapabilities.Probe());
@@ -68,7 +70,10 @@ public static class AppHost
         services.AddSingleton<ThemePageViewModel>();
         services.AddTransient<AboutPageViewModel>();
         services.AddTransient<ToolbarPageViewModel>();
+        services.AddTransient<EnginesPageViewModel>();
         _services = services.BuildServiceProvider();
+        // Nothing asks for the trimmer; it follows the queue from the start.
+        Get<MemoryTrimmer>();
         UpdateService.Log = Get<ILoggerFactory>().CreateLogger(typeof(UpdateService).FullName!);
     }
 

@@ -1,5 +1,3 @@
-using Pelritor.Core.Engines;
-
 namespace Pelritor.App.Services;
 
 /// <summary>
@@ -15,7 +13,7 @@ public static class EngineRecommendationPolicy
     /// </summary>
     public static IReadOnlyList<EnginePackageState> Pending(IReadOnlyList<EnginePackageState> packages)
         => packages.Where(p => p.Package.Id is "ffmpeg" or "pandoc")
-                   .Where(p => p.Status == EnginePackageStatus.Missing || p.Status == EnginePackageStatus.Failed)
+                   .Where(p => p.Status == EnginePackageStatus.NotInstalled || p.Status == EnginePackageStatus.Failed)
                    .Where(p => p.CanInstall && !p.IsInstalled && !p.IsBusy)
                    .ToList();
 }

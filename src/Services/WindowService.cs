@@ -12,6 +12,8 @@ namespace Pelritor.App.Services;
 /// <summary>Opens the main window's pages and the program's dialogs.</summary>
 public sealed class WindowService(UserDataStore store, ILocalizer loc)
 {
+    private EngineSetupWindow? _engineSetup;
+
     /// <summary>
     /// Edits the draft in the modal preset editor; true when it was saved into the draft, false when
     /// cancelled with the draft unchanged. A saved draft of a stored preset is stored too.
@@ -31,6 +33,27 @@ public sealed class WindowService(UserDataStore store, ILocalizer loc)
     /// <summary>Edits a group in the modal group editor; true when it was applied or deleted, false when cancelled.</summary>
     public Task<bool> EditGroupAsync(GroupEditorViewModel editor, Window owner) =>
         new GroupEditorWindow { DataContext = editor }.ShowDialog<bool>(owner);
+
+    /// <summary>
+    /// Shows the engine setup window, one at a time and not modal, since downloads go on after it
+    /// closes; once it was closed it no longer opens at start.
+    /// </summary>
+    public void ShowEngineSetup()
+    {
+        if (_engineSetup is not null)
+        {
+            _engineSetup.Activate();
+            return;
+        }
+        _engineSetup = new EngineSetupWindow { DataContext = new EngineSetupViewModel(AppHost.Get<EngineDownloadService>(), loc) };
+        _engineSetup.Closed += (_, _) =>
+        {
+            _engineSetup = null;
+            store.Settings.EngineSetupClosed = true;
+            store.SaveSettings();
+        };
+        _engineSetup.Show();
+    }
 
     /// <summary>Brings the main window to the front on the page with this key.</summary>
     public void ShowMain(string pageId)

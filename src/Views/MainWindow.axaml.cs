@@ -21,6 +21,7 @@ public partial class MainWindow : Window
         ("home", () => new HomePage { DataContext = AppHost.Get<HomePageViewModel>() }),
         ("jobs", () => new JobsPage()),
         ("toolbar", () => new ToolbarPage { DataContext = AppHost.Get<ToolbarPageViewModel>() }),
+        ("engines", () => new EnginesPage { DataContext = AppHost.Get<EnginesPageViewModel>() }),
         ("theme", () => new ThemePage { DataContext = AppHost.Get<ThemePageViewModel>() }),
         ("about", () => new AboutPage { DataContext = AppHost.Get<AboutPageViewModel>() })
     ];

@@ -21,6 +21,12 @@ public sealed class AppSettings
     /// <summary>Per engine package id, a copy of the engine the user has and wants used.</summary>
     public Dictionary<string, string> EngineOwnCopies { get; set; } = [];
 
+    /// <summary>Address of the server that lists and serves the tool packages; none leaves every tool to install by hand.</summary>
+    public string? EnginePackageServer { get; set; }
+
+    /// <summary>The engine setup window was closed once, so it no longer opens at start.</summary>
+    public bool EngineSetupClosed { get; set; }
+
     // Whether LibreOffice converts each kind of office file.
     public bool LibreOfficeForSlides { get; set; } = true;
     public bool LibreOfficeForHwp { get; set; } = true;

@@ -254,6 +254,7 @@ public sealed partial class EnginesPageViewModel : ObservableObject, IDisposable
 
         _store.Settings.EngineOwnCopies[package.Package.Id] = path;
         _store.SaveSettings();
+        Recheck();
         return true;
     }
 
@@ -263,6 +264,7 @@ public sealed partial class EnginesPageViewModel : ObservableObject, IDisposable
         if (_store.Settings.EngineOwnCopies.Remove(package.Package.Id))
         {
             _store.SaveSettings();
+            Recheck();
         }
     }
 
