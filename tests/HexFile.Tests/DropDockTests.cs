@@ -5,7 +5,6 @@ using Pelritor.App.Views;
 using Pelritor.Core.Conversion;
 using Pelritor.Core.Presets;
 using Pelritor.Core.Settings;
-using SkiaSharp;
 
 namespace Pelritor.App.Tests;
 
@@ -14,15 +13,7 @@ public class DropDockTests
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("hexfile-quickmenu-").FullName;
 
-    private string Picture(string name)
-    {
-        using var bitmap = new SKBitmap(32, 32);
-        bitmap.Erase(SKColors.Teal);
-        var path = Path.Combine(_folder, name);
-        using var data = bitmap.Encode(SKEncodedImageFormat.Png, 100);
-        File.WriteAllBytes(path, data.ToArray());
-        return path;
-    }
+    private string Picture(string name) => TestFiles.Picture(_folder, name);
 
     [AvaloniaFact]
     public async Task AChosenRecipeConvertsEveryFileAndTheRingShowsTheOutcome()

@@ -4,7 +4,6 @@ using Pelritor.App.Services;
 using Pelritor.App.ViewModels;
 using Pelritor.App.ViewModels.Pages;
 using Pelritor.Persistence;
-using SkiaSharp;
 
 namespace Pelritor.App.Tests;
 
@@ -13,15 +12,7 @@ public class HomePageTests
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("hexfile-home-").FullName;
 
-    private string Picture(string name)
-    {
-        using var bitmap = new SKBitmap(24, 24);
-        bitmap.Erase(SKColors.Orange);
-        var path = Path.Combine(_folder, name);
-        using var data = bitmap.Encode(SKEncodedImageFormat.Png, 100);
-        File.WriteAllBytes(path, data.ToArray());
-        return path;
-    }
+    private string Picture(string name) => TestFiles.Picture(_folder, name);
 
     /// <summary>Converts the selection and waits until its job heads the recent list.</summary>
     private static async Task<HistoryItemViewModel> Convert(HomePageViewModel vm)

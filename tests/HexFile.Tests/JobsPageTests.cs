@@ -12,7 +12,6 @@ using Pelritor.Core.Platform;
 using Pelritor.Core.Presets;
 using Pelritor.Core.Settings;
 using Pelritor.Persistence;
-using SkiaSharp;
 
 namespace Pelritor.App.Tests;
 
@@ -31,15 +30,7 @@ public class JobsPageTests
         return page;
     }
 
-    private string Picture(string name)
-    {
-        using var bitmap = new SKBitmap(16, 16);
-        bitmap.Erase(SKColors.Teal);
-        var path = Path.Combine(_folder, name);
-        using var data = bitmap.Encode(SKEncodedImageFormat.Png, 100);
-        File.WriteAllBytes(path, data.ToArray());
-        return path;
-    }
+    private string Picture(string name) => TestFiles.Picture(_folder, name);
 
     /// <summary>A job in the journal as the queue leaves it: the first sources done, the rest failed.</summary>
     private static StoredJob Stored(string state, Preset preset, string[] sources, int done = 0)

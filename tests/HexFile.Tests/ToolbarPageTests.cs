@@ -3,7 +3,6 @@ using Pelritor.App.Services;
 using Pelritor.App.ViewModels.Pages;
 using Pelritor.Core.Localization;
 using Pelritor.Core.Settings;
-using SkiaSharp;
 
 namespace Pelritor.App.Tests;
 
@@ -12,15 +11,7 @@ public class ToolbarPageTests
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("hexfile-toolbar-").FullName;
 
-    private string Picture(string name)
-    {
-        using var bitmap = new SKBitmap(16, 16);
-        bitmap.Erase(SKColors.Crimson);
-        var path = Path.Combine(_folder, name);
-        using var data = bitmap.Encode(SKEncodedImageFormat.Png, 100);
-        File.WriteAllBytes(path, data.ToArray());
-        return path;
-    }
+    private string Picture(string name) => TestFiles.Picture(_folder, name);
 
     [AvaloniaFact]
     public void AnAppearanceChangeIsSavedAndDrawnAndAnInvalidColourIsReported()
