@@ -17,22 +17,38 @@ internal static class PdfWatermark
     {
         if (!options.Enabled) return;
         using var document = PdfReader.Open(path, PdfDocumentOpenMode.Modify);
-        foreach (var page in document.Pages)
+        // Pages of one size get the same picture of the mark: it is drawn, and stored, once.
+        var overlays = new Dictionary<(double Width, double Height), XImage>();
+        try
         {
-            cancellationToken.ThrowIfCancellationRequested();
-            var (width, height) = (page.Width.Point, page.Height.Point);
-            using var overlay = new SKBitmap((int)Math.Ceiling(width * Scale), (int)Math.Ceiling(height * Scale));
-            using (var canvas = new SKCanvas(overlay))
+            foreach (var page in document.Pages)
             {
-                canvas.Clear(SKColors.Transparent);
-                WatermarkRenderer.Draw(canvas, width, height, Scale, options);
+                cancellationToken.ThrowIfCancellationRequested();
+                var size = (Width: page.Width.Point, Height: page.Height.Point);
+                if (!overlays.TryGetValue(size, out var image))
+                    overlays[size] = image = Overlay(size.Width, size.Height, options);
+                using var graphics = XGraphics.FromPdfPage(page, XGraphicsPdfPageOptions.Append);
+                graphics.DrawImage(image, 0, 0, size.Width, size.Height);
             }
-            using var data = overlay.Encode(SKEncodedImageFormat.Png, 100);
-            using var stream = new MemoryStream(data.ToArray());
-            using var image = XImage.FromStream(stream);
-            using var graphics = XGraphics.FromPdfPage(page, XGraphicsPdfPageOptions.Append);
-            graphics.DrawImage(image, 0, 0, width, height);
+            document.Save(path);
         }
-        document.Save(path);
+        finally
+        {
+            foreach (var image in overlays.Values)
+                image.Dispose();
+        }
+    }
+
+    /// <summary>The mark alone on a transparent page of the given size in points.</summary>
+    private static XImage Overlay(double width, double height, WatermarkOptions options)
+    {
+        using var overlay = new SKBitmap((int)Math.Ceiling(width * Scale), (int)Math.Ceiling(height * Scale));
+        using (var canvas = new SKCanvas(overlay))
+        {
+            canvas.Clear(SKColors.Transparent);
+            WatermarkRenderer.Draw(canvas, width, height, Scale, options);
+        }
+        using var data = overlay.Encode(SKEncodedImageFormat.Png, 100);
+        return XImage.FromStream(new MemoryStream(data.ToArray()));
     }
 }
