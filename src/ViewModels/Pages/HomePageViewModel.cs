@@ -138,10 +138,10 @@ public sealed partial class HomePageViewModel : ObservableObject
         var added = paths.Where(ConversionService.Exists).Select(Path.GetFullPath)
             .Where(path => SelectedFiles.All(file => !FileSystemPaths.Comparer.Equals(file.Path, path))).Distinct(FileSystemPaths.Comparer).ToList();
         _unknownExtensions = FormatRequest.UnknownExtensions(added);
-        foreach (var path in added.Where(path => FormatRegistry.Detect(path) is not null))
+        foreach (var path in added)
         {
-            var format = FormatRegistry.Detect(path)!;
-            SelectedFiles.Add(new HomeSelectedFile(path, Path.GetFileName(path.TrimEnd(Path.DirectorySeparatorChar)), format.Id));
+            if (FormatRegistry.Detect(path) is { } format)
+                SelectedFiles.Add(new HomeSelectedFile(path, Path.GetFileName(path.TrimEnd(Path.DirectorySeparatorChar)), format.Id));
         }
         HasFormatRequest = _unknownExtensions.Count > 0;
         StatusMessage = HasFormatRequest ? _loc.Format("home.unknown_formats", FormatRequest.Label(_unknownExtensions)) : null;
