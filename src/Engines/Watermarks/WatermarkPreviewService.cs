@@ -22,8 +22,11 @@ public sealed class WatermarkPreviewDocument
 
     public bool IsPdf { get; init; }
 
-    /// <summary>The PDF or picture file; null for the A4 page. Only the path is kept, no native handle.</summary>
+    /// <summary>The PDF or picture file; null for the A4 page. The document holds no native handle.</summary>
     internal string? Path { get; init; }
+
+    /// <summary>A PDF's bytes, read once when it is opened.</summary>
+    internal byte[]? Pdf { get; init; }
 }
 
 /// <summary>One page rendered without and with the watermark, in PNG; its size in pt for PDF and A4, in px for pictures.</summary>
@@ -46,10 +49,8 @@ public sealed class WatermarkPreviewService
             case ".pdf":
                 try
                 {
-                    return new WatermarkPreviewDocument
-                    {
-                        Name = name, IsPdf = true, Path = path, PageCount = Conversion.GetPageCount(File.ReadAllBytes(path))
-                    };
+                    var pdf = File.ReadAllBytes(path);
+                    return new WatermarkPreviewDocument { Name = name, IsPdf = true, Path = path, Pdf = pdf, PageCount = Conversion.GetPageCount(pdf) };
                 }
                 catch (PdfException)
                 {
@@ -74,7 +75,7 @@ public sealed class WatermarkPreviewService
         CancellationToken cancellationToken) => Task.Run(() =>
     {
         var (page, width, height) = source.Path is null ? BlankA4()
-            : source.IsPdf ? PdfPage(source.Path, pageIndex0)
+            : source.IsPdf ? PdfPage(source.Pdf!, pageIndex0)
             : Picture(source.Path);
         using (page)
         {
@@ -97,9 +98,8 @@ public sealed class WatermarkPreviewService
         return (page, width, height);
     }
 
-    private static (SKBitmap Page, double Width, double Height) PdfPage(string path, int index)
+    private static (SKBitmap Page, double Width, double Height) PdfPage(byte[] pdf, int index)
     {
-        var pdf = File.ReadAllBytes(path);
         var size = Conversion.GetPageSize(pdf, index);
         var dpi = (int)Math.Round(72 * PageLongSide / Math.Max(size.Width, size.Height));
         return (Conversion.ToImage(pdf, index, options: new RenderOptions(Dpi: dpi)), size.Width, size.Height);
