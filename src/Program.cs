@@ -112,7 +112,10 @@ internal static class Program
                 return true;
             }
             _listening = new CancellationTokenSource();
-            _ = ListenAsync(PipeName, _listening.Token);
+            var token = _listening.Token;
+            // Off the caller's thread: a claim taken back on the UI thread must not wait there for
+            // the listener it replaces, whose end may be queued on that same thread.
+            _ = Task.Run(() => ListenAsync(PipeName, token));
             return true;
         }
     }

@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Pelritor.App.Services;
+using Pelritor.App.ViewModels.Pages;
 using Pelritor.Core.Localization;
 using Pelritor.Core.Platform;
 using Pelritor.Persistence;
@@ -16,8 +17,10 @@ public sealed partial class HistoryItemViewModel : ObservableObject
     private readonly StoredJob _job;
     private readonly IPlatformServices _platform;
     private readonly ConversionService _conversions;
+    private readonly ILocalizer _loc;
 
     [ObservableProperty] private bool _isFailuresExpanded;
+    [ObservableProperty] private string _failureSummary;
 
     [ObservableProperty]
     [NotifyCanExecuteChangedFor(nameof(RetryCommand))]
@@ -28,14 +31,18 @@ public sealed partial class HistoryItemViewModel : ObservableObject
         _job = job;
         _platform = platform;
         _conversions = conversions;
+        _loc = loc;
         var failed = job.Files.Where(file => file.State == "failed").ToList();
         Title = loc.Format("home.history_title", job.PresetName, job.SourceFiles.Count);
         OutputFolder = job.Outputs.Select(Path.GetDirectoryName).FirstOrDefault(Directory.Exists);
         DestinationPath = OutputFolder ?? job.Preset.Output.Folder ?? Path.GetDirectoryName(job.SourceFiles.FirstOrDefault()) ?? "";
         CompletedText = job.UpdatedAt.LocalDateTime.ToString("g");
         Failures = failed.Select(file => new FailureItem(Path.GetFileName(file.SourcePath), JobViewModel.FailureText(file, loc))).ToList();
-        FailureSummary = job.ErrorSummary ?? "";
-        _canRetry = Failures.Count > 0;
+        // A cancelled or interrupted job left files that did not fail; it says so as the jobs page does.
+        var left = job.State is "cancelled" or "interrupted" && job.PendingSources.Count > failed.Count;
+        _failureSummary = left ? $"{loc["jobs.state." + job.State]} · {StoredJobItemViewModel.FilesSummary(job, loc)}" : job.ErrorSummary ?? "";
+        HasFailures = Failures.Count > 0 || left;
+        _canRetry = job.PendingSources.Count > 0;
     }
 
     public string Id => _job.Id;
@@ -43,20 +50,23 @@ public sealed partial class HistoryItemViewModel : ObservableObject
     public string DestinationPath { get; }
     public string CompletedText { get; }
     public IReadOnlyList<FailureItem> Failures { get; }
-    public bool HasFailures => Failures.Count > 0;
-    public string FailureSummary { get; }
+    public bool HasFailures { get; }
     public string? OutputFolder { get; }
     public bool CanOpenFolder => OutputFolder is not null;
 
     [RelayCommand(CanExecute = nameof(CanOpenFolder))]
     private void OpenFolder() => _platform.RevealInFileManager(OutputFolder!);
 
-    /// <summary>Converts the failed files again with the job's recipe; its outcome becomes a new entry.</summary>
+    /// <summary>
+    /// Converts the failed and the left files again with the job's recipe; its outcome becomes a
+    /// new entry. When none of them is there any more, the entry says so.
+    /// </summary>
     [RelayCommand(CanExecute = nameof(CanRetry))]
     private void Retry()
     {
         CanRetry = false;
-        _conversions.Retry(_job.Files.Where(file => file.State == "failed").Select(file => file.SourcePath).ToList(), _job.Preset);
+        if (_conversions.Retry(_job.PendingSources, _job.Preset) is null)
+            FailureSummary = _loc["jobs.no_sources"];
     }
 
     [RelayCommand]

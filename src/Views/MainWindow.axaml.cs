@@ -63,7 +63,11 @@ public partial class MainWindow : Window
         var page = Array.Find(Pages, entry => entry.Key == key);
         if (page.Create is null) return;
         if (!_pages.TryGetValue(key, out var content))
-            _pages[key] = content = page.Create();
+        {
+            content = page.Create();
+            // A page that does not fit itself to the window's height scrolls as a whole.
+            _pages[key] = content = content.DataContext is IFitsWindowHeight ? content : new ScrollViewer { Content = content };
+        }
         PageHost.Content = content;
         Navigation.SelectedItem = Navigation.Items.OfType<NavigationItem>().FirstOrDefault(item => item.Key == key);
     }

@@ -3,6 +3,7 @@ using Avalonia.Threading;
 using Pelritor.App.Services;
 using Pelritor.App.ViewModels;
 using Pelritor.App.ViewModels.Pages;
+using Pelritor.Core.Settings;
 using Pelritor.Persistence;
 
 namespace Pelritor.App.Tests;
@@ -82,5 +83,51 @@ public class HomePageTests
         Assert.True(reopened.HasNoHistory);
         Assert.Empty(AppHost.Get<HomePageViewModel>().RecentHistory);
         Assert.Contains(AppHost.Get<IJobJournal>().ReadRecent(500), job => job.Id == entry.Id);
+    }
+
+    [AvaloniaFact]
+    public async Task ACancelledConversionShowsTheFilesLeftAndItsRetryConvertsThem()
+    {
+        var vm = AppHost.Get<HomePageViewModel>();
+        var destination = Path.Combine(_folder, "out");
+        vm.AddSelectedFiles(Enumerable.Range(1, 6).Select(number => Picture($"p{number}.png")).ToList());
+        vm.SetDestination(destination);
+        vm.SelectedRecipe = vm.Recipes.Single(recipe => recipe.Preset.Id == "to-png");
+        var converting = vm.ConvertCommand.ExecuteAsync(null);
+        vm.CancelCommand.Execute(null);
+        await converting;
+
+        var entry = await Entry(vm, vm.ActiveJob!.Job.Id);
+        Assert.True(entry.HasFailures && entry.CanRetry);
+        Assert.StartsWith("Cancelled · 6 file(s):", entry.FailureSummary);
+        entry.RetryCommand.Execute(null);
+        await Entry(vm, AppHost.Get<IJobJournal>().ReadRecent(1)[0].Id);
+        Assert.False(vm.RecentHistory[0].HasFailures);
+        Assert.Equal(6, Directory.GetFiles(destination).Length);
+
+        // Reopened once its files are gone, the entry's Retry says so.
+        foreach (var picture in Directory.GetFiles(_folder, "p*.png")) File.Delete(picture);
+        var reopened = AppHost.Get<HomePageViewModel>().RecentHistory.Single(item => item.Id == entry.Id);
+        reopened.RetryCommand.Execute(null);
+        Assert.Equal("The files left to convert no longer exist.", reopened.FailureSummary);
+    }
+
+    [AvaloniaFact]
+    public void AFailedRestartWithoutAdministratorRightsKeepsTheProgramAndItsClaim()
+    {
+        var vm = AppHost.Get<HomePageViewModel>();
+        Program.ReacquireInstance();
+        try
+        {
+            // Off Windows there is no shell to relaunch through, so the relaunch fails.
+            vm.RestartWithoutElevationCommand.Execute(null);
+            Assert.True(vm.ElevatedRestartFailed);
+            Assert.Throws<IOException>(() => File.Open(Path.Combine(UserDataStore.DataDirectory, "instance.lock"),
+                FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite));
+        }
+        finally
+        {
+            Program.ReleaseInstance();
+        }
     }
 }

@@ -35,7 +35,7 @@ public class ThemeTests
         var window = new MainWindow();
         window.Show();
         window.Navigate("theme");
-        var page = (Control)window.FindControl<ContentControl>("PageHost")!.Content!;
+        var page = (Control)((ScrollViewer)window.FindControl<ContentControl>("PageHost")!.Content!).Content!;
         var model = (ThemePageViewModel)page.DataContext!;
         var before = Copy(Theme);
         try

@@ -56,8 +56,11 @@ public sealed partial class StoredJobItemViewModel : ObservableObject
 
     public string Updated => _loc.Format("jobs.updated", Job.UpdatedAt.ToLocalTime().ToString("g"));
 
-    public string Summary => _loc.Format("jobs.files_summary", Job.SourceFiles.Count,
-        Job.Files.Count(file => file.State is "done" or "skipped"), Job.PendingSources.Count);
+    public string Summary => FilesSummary(Job, _loc);
+
+    /// <summary>How many files the job had, how many are done and how many are left.</summary>
+    public static string FilesSummary(StoredJob job, ILocalizer loc) => loc.Format("jobs.files_summary", job.SourceFiles.Count,
+        job.Files.Count(file => file.State is "done" or "skipped"), job.PendingSources.Count);
 
     public string SourcePreview => string.Join(", ", Job.SourceFiles.Take(3).Select(Path.GetFileName)) +
                                    (Job.SourceFiles.Count > 3 ? "…" : "");

@@ -14,7 +14,7 @@ namespace Pelritor.App.ViewModels.Pages;
 /// The toolbar page: the quick menu's appearance and saved themes, the active profile and its
 /// recipes, the groups, the menu layout and the drop dock. Every change is saved at once.
 /// </summary>
-public sealed partial class ToolbarPageViewModel : ObservableObject
+public sealed partial class ToolbarPageViewModel : ObservableObject, IFitsWindowHeight
 {
     private readonly UserDataStore _store;
     private readonly ILocalizer _loc;

@@ -637,12 +637,14 @@ public partial class HomePage : UserControl
 
         var filesScroller = new ScrollViewer
         {
+            MaxHeight = 360,
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
             HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled
         };
         Grid.SetRow(filesScroller, 1);
         // Each HomeSelectedFile becomes a row built by BuildFolderItem. The vertical
-        // scroller keeps a long selection from pushing the clear button off the card.
+        // scroller, capped at 360 pixels as the page itself scrolls, keeps a long selection from
+        // pushing the clear button and the convert button far down.
         var filesList = new ItemsControl
         {
             ItemTemplate = new FuncDataTemplate<HomeSelectedFile>((_, _) => BuildFolderItem())
