@@ -207,11 +207,12 @@ public partial class DropDockWindow : Window
         {
             // 8 device-independent pixels in physical pixels, e.g. 12 at 1.5 scaling.
             var step = (int)Math.Round(8 * RenderScaling);
-            Position = new PixelPoint(
+            var moved = new PixelPoint(
                 Position.X + (args.Key == Key.Left ? -step : args.Key == Key.Right ? step : 0),
                 Position.Y + (args.Key == Key.Up ? -step : args.Key == Key.Down ? step : 0));
-            // Each nudge is a complete move, so it is reported at once.
-            MoveCompleted?.Invoke(Position);
+            Position = moved;
+            // Each nudge is a complete move, reported at once with the computed place (X11's Position lags).
+            MoveCompleted?.Invoke(moved);
             args.Handled = true;
         }
     }

@@ -63,16 +63,19 @@ public class ThemeTests
     }
 
     [AvaloniaFact]
-    public void AHexThatIsNoColourLeavesTheAccentAndSaysSo()
+    public void AHexThatIsNoRrggbbColourLeavesTheAccentAndSaysSo()
     {
         var model = AppHost.Get<ThemePageViewModel>();
         var before = Copy(Theme);
         var accent = Application.Current!.Resources["AccentColor"];
         try
         {
-            model.AccentHex = "#12345G";
+            // Typed key by key: the short and the ARGB hex on the way are not taken either.
+            foreach (var typed in new[] { "#123", "#1234", "#12345G" })
+                model.AccentHex = typed;
 
             Assert.Equal(before.Accent, Theme.Accent);
+            Assert.Equal(before.Accent, new UserDataStore().Settings.Theme.Accent);
             Assert.Equal(accent, Application.Current.Resources["AccentColor"]);
             Assert.NotNull(model.AccentHexError);
         }

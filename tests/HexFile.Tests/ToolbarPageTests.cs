@@ -1,4 +1,6 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
 using Pelritor.App.Services;
 using Pelritor.App.ViewModels.Pages;
 using Pelritor.Core.Localization;
@@ -123,5 +125,19 @@ public class ToolbarPageTests
         store.Profiles.Single(profile => profile.IsFallback).PresetIds.Remove("to-jpg");
         store.Profiles.Single(profile => profile.IsFallback).PresetIds.Insert(0, "to-jpg");
         store.SaveProfiles();
+    }
+
+    [AvaloniaFact]
+    public void HidingTheDockFromItsMenuTurnsThePagesSwitchOff()
+    {
+        var page = AppHost.Get<ToolbarPageViewModel>();
+        var dock = AppHost.Get<DropDockService>();
+        page.DropDockEnabled = true;
+
+        var hide = dock.Window!.DockButton.ContextMenu!.Items.OfType<MenuItem>().Last();
+        hide.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+
+        Assert.False(dock.Window.IsVisible);
+        Assert.False(page.DropDockEnabled);
     }
 }

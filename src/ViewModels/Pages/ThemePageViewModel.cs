@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -108,10 +109,10 @@ public sealed partial class ThemePageViewModel : ObservableObject
         _store.SaveSettings();
     }
 
-    /// <summary>Text that is not a colour leaves the theme as it is.</summary>
+    /// <summary>Text that is not a #RRGGBB colour leaves the theme as it is.</summary>
     partial void OnAccentHexChanged(string value)
     {
-        var valid = Color.TryParse(value.Trim(), out _);
+        var valid = Regex.IsMatch(value.Trim(), "^#[0-9A-Fa-f]{6}$");
         AccentHexError = valid ? null : _loc["theme.custom_color_invalid"];
         if (!valid) return;
         Theme.Accent = value.Trim();

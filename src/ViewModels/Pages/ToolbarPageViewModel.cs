@@ -93,6 +93,8 @@ public sealed partial class ToolbarPageViewModel : ObservableObject, IFitsWindow
         }).ToList();
         _selectedLayout = Layouts.First(choice => choice.Value == store.Settings.QuickMenuLayout);
         _dropDockEnabled = store.Settings.DropDock?.Enabled ?? false;
+        // The dock's own Hide turns the setting off; the switch follows it.
+        store.SettingsChanged += (_, _) => DropDockEnabled = store.Settings.DropDock?.Enabled ?? false;
         Profiles = store.Profiles.Select(profile => new ProfileItemViewModel(profile, loc)).ToList();
         // Until one is chosen, the page shows the profile for every kind of file.
         _selectedProfile = Profiles.FirstOrDefault(item => item.Profile.Id == store.Settings.ActiveProfileId)
