@@ -244,6 +244,15 @@ public class ConversionTests
     }
 
     [AvaloniaFact]
+    public void OfficeFilesAreNotOfferedARecipeThatMergesThem()
+    {
+        var items = AppHost.Get<RadialController>().ItemsFor(["first.odt", "second.odt"]);
+
+        Assert.Contains(items, item => item.Id == "to-pdf");
+        Assert.DoesNotContain(items, item => item.Id == "to-pdf-merged");
+    }
+
+    [AvaloniaFact]
     public void ThePriorityOrderAndTheLibreOfficeSwitchesChooseTheConverter()
     {
         var catalog = AppHost.Get<ConverterCatalog>();

@@ -5,6 +5,7 @@ using Pelritor.App.ViewModels;
 using Pelritor.App.ViewModels.Pages;
 using Pelritor.Core.Settings;
 using Pelritor.Persistence;
+using PdfSharp.Pdf.IO;
 
 namespace Pelritor.App.Tests;
 
@@ -16,9 +17,9 @@ public class HomePageTests
     private string Picture(string name) => TestFiles.Picture(_folder, name);
 
     /// <summary>Converts the selection and waits until its job heads the recent list.</summary>
-    private static async Task<HistoryItemViewModel> Convert(HomePageViewModel vm)
+    private static async Task<HistoryItemViewModel> Convert(HomePageViewModel vm, string recipe = "to-png")
     {
-        vm.SelectedRecipe = vm.Recipes.Single(recipe => recipe.Preset.Id == "to-png");
+        vm.SelectedRecipe = vm.Recipes.Single(item => item.Preset.Id == recipe);
         await vm.ConvertCommand.ExecuteAsync(null);
         return await Entry(vm, vm.ActiveJob!.Job.Id);
     }
@@ -129,5 +130,25 @@ public class HomePageTests
         {
             Program.ReleaseInstance();
         }
+    }
+
+    [AvaloniaFact]
+    public async Task AMergeNamesOnlyTheUnreadablePictureAndItsRetryMergesThemAll()
+    {
+        var vm = AppHost.Get<HomePageViewModel>();
+        var broken = Path.Combine(_folder, "x2.png");
+        File.WriteAllText(broken, "not a picture");
+        vm.AddSelectedFiles([Picture("x1.png"), broken]);
+
+        var entry = await Convert(vm, "to-pdf-merged");
+        Assert.Equal([new FailureItem("x2.png", "The picture cannot be read.")], entry.Failures);
+        Assert.Equal("x2.png: The picture cannot be read.", vm.ActiveJob!.ErrorMessage);
+        File.Delete(broken);
+        Picture("x2.png");
+        entry.RetryCommand.Execute(null);
+        for (var wait = 0; wait < 300 && !File.Exists(Path.Combine(_folder, "x1.pdf")); wait++)
+            await Task.Delay(20);
+        using var pdf = PdfReader.Open(Path.Combine(_folder, "x1.pdf"), PdfDocumentOpenMode.Import);
+        Assert.Equal(2, pdf.PageCount);
     }
 }

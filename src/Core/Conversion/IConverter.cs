@@ -21,10 +21,14 @@ public interface IConverter
     Task ConvertAsync(ConversionRequest request, CancellationToken cancellationToken);
 }
 
-/// <summary>A conversion that failed for a reason the user can be told: a string key and any detail.</summary>
-public sealed class ConversionException(string errorKey, string? detail = null)
+/// <summary>
+/// A conversion that failed for a reason the user can be told: a string key, any detail, and the
+/// source to blame when it is one of several.
+/// </summary>
+public sealed class ConversionException(string errorKey, string? detail = null, string? sourcePath = null)
     : Exception(detail ?? errorKey)
 {
     public string ErrorKey { get; } = errorKey;
     public string? Detail { get; } = detail;
+    public string? SourcePath { get; } = sourcePath;
 }

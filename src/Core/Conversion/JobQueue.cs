@@ -101,7 +101,10 @@ public sealed class JobQueue(ConverterCatalog catalog, IJobJournal journal, ILoc
         }
         catch (ConversionException ex)
         {
-            return All("failed", key: ex.ErrorKey, detail: ex.Detail);
+            // The source to blame fails alone; the others of a merged output stay pending.
+            return ex.SourcePath is { } failed
+                ? [new StoredJobFile(failed, "failed", ErrorKey: ex.ErrorKey, ErrorDetail: ex.Detail)]
+                : All("failed", key: ex.ErrorKey, detail: ex.Detail);
         }
         catch (Exception ex) when (ex is not OutOfMemoryException)
         {

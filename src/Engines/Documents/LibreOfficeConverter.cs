@@ -8,8 +8,8 @@ using Pelritor.Engines.Infrastructure;
 namespace Pelritor.Engines.Documents;
 
 /// <summary>
-/// Office files to PDF, and documents to Word or OpenDocument, through LibreOffice; each kind of
-/// office file only while its LibreOfficeFor… setting is on.
+/// Office files to PDF, and documents to Word or OpenDocument, through LibreOffice, each to its own
+/// file; each kind of office file only while its LibreOfficeFor… setting is on.
 /// </summary>
 public sealed class LibreOfficeConverter(UserDataStore store) : IConverter
 {
@@ -21,7 +21,7 @@ public sealed class LibreOfficeConverter(UserDataStore store) : IConverter
     public bool Accepts(FileFormat? source, Preset preset)
     {
         var settings = store.Settings;
-        return (source?.Category, preset.TargetFormat) switch
+        return !preset.CombinesSources && (source?.Category, preset.TargetFormat) switch
         {
             (FormatCategory.Document, "pdf" or "docx" or "odt") => settings.LibreOfficeForDocuments,
             (FormatCategory.Spreadsheet, "pdf") => settings.LibreOfficeForSheets,

@@ -12,7 +12,7 @@ internal static class ImageFiles
     {
         var extension = Path.GetExtension(path).ToLowerInvariant();
         var bitmap = extension is ".tif" or ".tiff" ? DecodeTiff(path) : SKBitmap.Decode(path);
-        return bitmap ?? throw new ConversionException("errors.unreadable_image");
+        return bitmap ?? throw new ConversionException("errors.unreadable_image", sourcePath: path);
     }
 
     /// <summary>The picture over white, for formats without transparency.</summary>
