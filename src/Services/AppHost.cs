@@ -39,10 +39,10 @@ public static class AppHost
         });
         services.AddSingleton<UserDataStore>();
         services.AddSingleton<ILocalizer, LocalizationService>();
-        services.AddSingleton<IPlatformServices>(_ =>
+        services.AddSingleton<IPlatformServices>(provider =>
             OperatingSystem.IsWindows() ? new WindowsPlatformServices() :
             OperatingSystem.IsMacOS() ? new MacOSPlatformServices() :
-            new LinuxPlatformServices());
+            new LinuxPlatformServices(provider.GetRequiredService<ILogger<LinuxPlatformServices>>()));
         services.AddSingleton<ThemeService>();
         services.AddSingleton<SettingsExperienceService>();
         services.AddSingleton<WindowService>();

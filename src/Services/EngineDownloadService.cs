@@ -86,11 +86,13 @@ public sealed class EngineDownloadService
 
                 state.Status = EnginePackageStatus.Unpacking;
                 var unpacked = Path.Combine(staging, id);
-                await Task.Run(() => files.ForEach(file => ZipFile.ExtractToDirectory(file, unpacked, overwriteFiles: true)), cancel.Token);
+                foreach (var file in files)
+                    await ZipFile.ExtractToDirectoryAsync(file, unpacked, overwriteFiles: true, cancel.Token);
                 if (EngineEnvironment.FolderWithPrograms(id, unpacked) is null)
                     throw new InvalidDataException(_loc["engines.error.programs_missing"]);
                 File.WriteAllText(Path.Combine(unpacked, VersionMarker), package.Version);
                 var target = Path.Combine(EngineEnvironment.DownloadRoot, id);
+                cancel.Token.ThrowIfCancellationRequested();
                 Delete(target);
                 Directory.Move(unpacked, target);
                 _log.LogInformation("Installed the {Package} package {Version} into {Folder}", id, package.Version, target);

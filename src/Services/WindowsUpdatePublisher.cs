@@ -8,18 +8,19 @@ using System.Security.Cryptography.X509Certificates;
 namespace Pelritor.App.Services;
 
 /// <summary>
-/// Verifies an update in four layers: WinVerifyTrust on the file, a code-signing usage on the
-/// signer certificate, a managed chain build with online revocation, and an exact subject match.
+/// Verifies an update in five layers: WinVerifyTrust on the file, a code-signing usage on the
+/// signer certificate, a managed chain build with online revocation, an exact subject match, and
+/// the signer's key against the pinned SPKI SHA-256.
 /// Any failure returns false with a user-facing reason.
 /// </summary>
 internal sealed class WindowsUpdatePublisher : IUpdatePublisherVerifier
 {
-    public bool Verify(string path, string publisherSpkiSha256) => IsTrusted(path, out _);
+    public bool Verify(string path, string publisherSpkiSha256) => IsTrusted(path, publisherSpkiSha256, out _);
 
     /// <summary>
     /// On a false return, reason is always set. It is empty only when true is returned.
     /// </summary>
-    public bool IsTrusted(string filePath, out string reason)
+    public bool IsTrusted(string filePath, string publisherSpkiSha256, out string reason)
     {
         if (!OperatingSystem.IsWindows())
         {
@@ -144,6 +145,13 @@ internal sealed class WindowsUpdatePublisher : IUpdatePublisherVerifier
             {
                 UpdateService.Diagnostics($"Update signer rejected: {signerSubject}");
                 reason = $"The update is not signed by {expected}.";
+                return false;
+            }
+            if (!Convert.ToHexString(SHA256.HashData(cert.PublicKey.ExportSubjectPublicKeyInfo()))
+                .Equals(publisherSpkiSha256, StringComparison.OrdinalIgnoreCase))
+            {
+                UpdateService.Diagnostics($"Update signer key is not the pinned one: {signerSubject}");
+                reason = "The update is not signed with the publisher's pinned key.";
                 return false;
             }
 

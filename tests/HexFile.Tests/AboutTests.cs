@@ -1,9 +1,15 @@
 using System.Security.Cryptography.X509Certificates;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.VisualTree;
 using HexFile.Stubs;
 using Microsoft.Extensions.Logging;
 using Pelritor.App.Services;
 using Pelritor.App.ViewModels.Pages;
+using Pelritor.App.Views.Pages;
 using Pelritor.Core.Localization;
 using Pelritor.Core.Platform;
 using Pelritor.Core.Settings;
@@ -55,6 +61,23 @@ public class AboutTests
         AppHost.Get<UserDataStore>(), AppHost.Get<ILocalizer>(), browser, AppHost.Get<ILogger<AboutPageViewModel>>(),
         new UpdateTrust(UpdateServer.KeyId, server.PublicKeySpkiBase64, server.PublisherSpkiSha256),
         new WindowsUpdatePublisher(), quit ?? (() => Assert.Fail("The program quit.")));
+
+    [AvaloniaFact]
+    public void ASponsorLinkOpensItsAddressInTheBrowser()
+    {
+        var browser = new Browser();
+        var window = new Window { Content = new AboutPage { DataContext = new AboutPageViewModel(AppHost.Get<UserDataStore>(),
+            AppHost.Get<ILocalizer>(), browser, AppHost.Get<ILogger<AboutPageViewModel>>()) } };
+        window.Show();
+
+        var patreon = window.GetVisualDescendants().OfType<Button>().Single(button => button.DataContext is SponsorLink { Name: "Patreon" });
+        var centre = patreon.TranslatePoint(new Point(patreon.Bounds.Width / 2, patreon.Bounds.Height / 2), window)!.Value;
+        window.MouseDown(centre, MouseButton.Left);
+        window.MouseUp(centre, MouseButton.Left);
+
+        Assert.Equal([new Uri(SponsorLinks.PatreonUrl)], browser.Opened);
+        window.Close();
+    }
 
     [AvaloniaFact]
     public async Task ANewerReleaseShowsItsLevelAndNotesAndItsDownloadEndsOnTheDownloadPageOffWindows()

@@ -5,9 +5,11 @@ using System.Runtime.Versioning;
 using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.Logging.Abstractions;
 using Pelritor.App.Services;
+using Pelritor.App.ViewModels;
 using Pelritor.App.ViewModels.Pages;
 using Pelritor.Core.Conversion;
 using Pelritor.Core.Formats;
+using Pelritor.Core.Localization;
 using Pelritor.Core.Settings;
 using Pelritor.Engines.Infrastructure;
 using Pelritor.Stubs;
@@ -128,6 +130,53 @@ public class EngineTests
         Assert.Equal(EnginePackageStatus.NotInstalled, ffmpeg.Status);
         Assert.Null(ffmpeg.Error);
         Assert.Empty(Downloaded());
+    });
+
+    [AvaloniaFact]
+    public Task CancellingWhileUnpackingLeavesTheToolNotInstalled() => WithServer(async () =>
+    {
+        // Pandoc is one large program, so unpacking it takes long enough to cancel it midway.
+        var pandoc = Package("pandoc");
+        var unpacked = Path.Combine(EngineEnvironment.DownloadRoot, "pandoc.staging", "pandoc");
+        void CancelWhileUnpacking(object? sender, PropertyChangedEventArgs e)
+        {
+            if (pandoc.Status == EnginePackageStatus.Unpacking)
+                _ = Task.Run(async () =>
+                {
+                    while (pandoc.IsBusy && !Directory.Exists(unpacked)) await Task.Delay(1);
+                    Downloads.Cancel(pandoc);
+                });
+        }
+        pandoc.PropertyChanged += CancelWhileUnpacking;
+        try
+        {
+            await Downloads.InstallAsync(pandoc);
+        }
+        finally
+        {
+            pandoc.PropertyChanged -= CancelWhileUnpacking;
+        }
+
+        Assert.Equal(EnginePackageStatus.NotInstalled, pandoc.Status);
+        Assert.Empty(Downloaded());
+    });
+
+    [AvaloniaFact]
+    public Task TheSetupWindowOffersTheRecommendedToolsAndInstallsTheChosenOne() => WithServer(async () =>
+    {
+        using var setup = new EngineSetupViewModel(Downloads, AppHost.Get<ILocalizer>());
+        Assert.True(setup.CanInstallRecommended);
+        Assert.StartsWith("Recommended: FFmpeg · Pandoc.", setup.RecommendedDownloadSummary);
+
+        setup.ChoicesExpanded = true;
+        Package("pandoc").IsEnabled = false;
+        Assert.StartsWith("1 selected", setup.SelectionText);
+        await setup.InstallSelectedCommand.ExecuteAsync(null);
+
+        Assert.Equal(EnginePackageStatus.Installed, Package("ffmpeg").Status);
+        Assert.Equal(EnginePackageStatus.NotInstalled, Package("pandoc").Status);
+        Assert.Equal([Path.Combine(EngineEnvironment.DownloadRoot, "ffmpeg")], Downloaded());
+        Assert.Equal("Done", setup.SecondaryActionText);
     });
 
     [AvaloniaFact]

@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using Avalonia.Media;
 using Avalonia.Styling;
@@ -38,6 +39,16 @@ public class StartTests
         toggle.IsChecked = false;
         Assert.False(new UserDataStore().Settings.AdvancedSettings);
         window.Close();
+    }
+
+    [AvaloniaFact]
+    public void TheBackdropProbeSwitchOpensOnlyTheProbe()
+    {
+        using var probe = new ClassicDesktopStyleApplicationLifetime { Args = ["--backdrop-probe"] };
+
+        new App { ApplicationLifetime = probe }.OnFrameworkInitializationCompleted();
+
+        Assert.IsType<BackdropProbeWindow>(probe.MainWindow);
     }
 
     [AvaloniaFact]

@@ -1,11 +1,13 @@
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Runtime.Versioning;
 using System.Xml.Linq;
+using Microsoft.Extensions.Logging;
 using Pelritor.Core.Platform;
 
 namespace Pelritor.Platform.Linux;
 
-public sealed class LinuxPlatformServices : IPlatformServices
+public sealed class LinuxPlatformServices(ILogger? log = null) : IPlatformServices
 {
     /// <summary>Marks the program's own Thunar custom action among the user's others.</summary>
     private const string ThunarActionId = "hexfile-convert";
@@ -21,10 +23,22 @@ public sealed class LinuxPlatformServices : IPlatformServices
     public bool PrefersReducedMotion => _reducedMotion.Value;
 
     /// <summary>Opens the folder in the desktop's file manager through xdg-open.</summary>
-    public void RevealInFileManager(string path) =>
-        Process.Start("xdg-open", [Directory.Exists(path) ? path : Path.GetDirectoryName(path) ?? path])?.Dispose();
+    public void RevealInFileManager(string path) => Open(Directory.Exists(path) ? path : Path.GetDirectoryName(path) ?? path);
 
-    public void OpenUrl(Uri url) => Process.Start("xdg-open", [url.AbsoluteUri])?.Dispose();
+    public void OpenUrl(Uri url) => Open(url.AbsoluteUri);
+
+    /// <summary>Without xdg-open (Debian's xdg-utils) nothing opens, and the log says why.</summary>
+    private void Open(string target)
+    {
+        try
+        {
+            Process.Start("xdg-open", [target])?.Dispose();
+        }
+        catch (Win32Exception ex)
+        {
+            log?.LogWarning(ex, "xdg-open could not open {Target}", target);
+        }
+    }
 
     /// <summary>X11 lets any program follow the mouse and keys: there is nothing to give.</summary>
     public bool NeedsAccessibilityPermission => false;
