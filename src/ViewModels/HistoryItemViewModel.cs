@@ -18,6 +18,7 @@ public sealed partial class HistoryItemViewModel : ObservableObject
     private readonly IPlatformServices _platform;
     private readonly ConversionService _conversions;
     private readonly ILocalizer _loc;
+    private readonly IJobJournal _journal;
 
     [ObservableProperty] private bool _isFailuresExpanded;
     [ObservableProperty] private string _failureSummary;
@@ -26,12 +27,14 @@ public sealed partial class HistoryItemViewModel : ObservableObject
     [NotifyCanExecuteChangedFor(nameof(RetryCommand))]
     private bool _canRetry;
 
-    public HistoryItemViewModel(StoredJob job, ILocalizer loc, IPlatformServices platform, ConversionService conversions)
+    public HistoryItemViewModel(StoredJob job, ILocalizer loc, IPlatformServices platform, ConversionService conversions,
+        IJobJournal journal)
     {
         _job = job;
         _platform = platform;
         _conversions = conversions;
         _loc = loc;
+        _journal = journal;
         var failed = job.Files.Where(file => file.State == "failed").ToList();
         Title = loc.Format("home.history_title", job.PresetName, job.SourceFiles.Count);
         OutputFolder = job.Outputs.Select(Path.GetDirectoryName).FirstOrDefault(Directory.Exists);
@@ -42,7 +45,8 @@ public sealed partial class HistoryItemViewModel : ObservableObject
         var left = job.State is "cancelled" or "interrupted" && job.PendingSources.Count > failed.Count;
         _failureSummary = left ? $"{loc["jobs.state." + job.State]} · {StoredJobItemViewModel.FilesSummary(job, loc)}" : job.ErrorSummary ?? "";
         HasFailures = Failures.Count > 0 || left;
-        _canRetry = job.PendingSources.Count > 0;
+        // A job retried already, from this page or the jobs page, is not offered again.
+        _canRetry = job.PendingSources.Count > 0 && job.RecoveryJobId is null;
     }
 
     public string Id => _job.Id;
@@ -58,15 +62,18 @@ public sealed partial class HistoryItemViewModel : ObservableObject
     private void OpenFolder() => _platform.RevealInFileManager(OutputFolder!);
 
     /// <summary>
-    /// Converts the failed and the left files again with the job's recipe; its outcome becomes a
-    /// new entry. When none of them is there any more, the entry says so.
+    /// Converts the failed and the left files again with the job's recipe, under the jobs page's
+    /// rules, and records the retry on the job; its outcome becomes a new entry. When it is refused,
+    /// the entry says why.
     /// </summary>
     [RelayCommand(CanExecute = nameof(CanRetry))]
     private void Retry()
     {
         CanRetry = false;
-        if (_conversions.Retry(_job.PendingSources, _job.Preset) is null)
-            FailureSummary = _loc["jobs.no_sources"];
+        if (_conversions.Recover(_job, out var refusal) is { } retry)
+            _journal.TryMarkRecoveryStarted(_job.Id, retry.Job.Id);
+        else if (refusal is not null)
+            FailureSummary = _loc[refusal];
     }
 
     [RelayCommand]

@@ -3,6 +3,7 @@ using Avalonia.Threading;
 using Pelritor.App.Services;
 using Pelritor.App.ViewModels;
 using Pelritor.App.ViewModels.Pages;
+using Pelritor.App.Views.Pages;
 using Pelritor.Core.Settings;
 using Pelritor.Persistence;
 using PdfSharp.Pdf.IO;
@@ -66,6 +67,10 @@ public class HomePageTests
         var entry = await Convert(vm);
         Assert.Equal([new FailureItem("broken.png", "The picture cannot be read.")], entry.Failures);
         File.Delete(broken);
+        entry.RetryCommand.Execute(null);
+        Assert.Equal("The files left to convert no longer exist.", entry.FailureSummary);
+        // A refused Retry is not recorded, so the entry read again offers it.
+        entry = AppHost.Get<HomePageViewModel>().RecentHistory.Single(item => item.Id == entry.Id);
         Picture("broken.png");
         entry.RetryCommand.Execute(null);
         Assert.False(entry.CanRetry);
@@ -106,11 +111,11 @@ public class HomePageTests
         Assert.False(vm.RecentHistory[0].HasFailures);
         Assert.Equal(6, Directory.GetFiles(destination).Length);
 
-        // Reopened once its files are gone, the entry's Retry says so.
-        foreach (var picture in Directory.GetFiles(_folder, "p*.png")) File.Delete(picture);
-        var reopened = AppHost.Get<HomePageViewModel>().RecentHistory.Single(item => item.Id == entry.Id);
-        reopened.RetryCommand.Execute(null);
-        Assert.Equal("The files left to convert no longer exist.", reopened.FailureSummary);
+        // Read again, as after a restart, the retried job offers no Retry on either page.
+        Assert.False(AppHost.Get<HomePageViewModel>().RecentHistory.Single(item => item.Id == entry.Id).CanRetry);
+        var jobs = (JobsPageViewModel)new JobsPage().DataContext!;
+        await jobs.InitialLoad;
+        Assert.False(jobs.Jobs.Single(item => item.Job.Id == entry.Id).CanRecover);
     }
 
     [AvaloniaFact]
@@ -145,6 +150,12 @@ public class HomePageTests
         Assert.Equal("x2.png: The picture cannot be read.", vm.ActiveJob!.ErrorMessage);
         File.Delete(broken);
         Picture("x2.png");
+        // With a picture of the merge gone, its Retry is refused rather than merging the rest.
+        File.Move(Path.Combine(_folder, "x1.png"), Path.Combine(_folder, "x1.bak"));
+        entry.RetryCommand.Execute(null);
+        Assert.StartsWith("This job puts all its files into one output", entry.FailureSummary);
+        File.Move(Path.Combine(_folder, "x1.bak"), Path.Combine(_folder, "x1.png"));
+        entry = AppHost.Get<HomePageViewModel>().RecentHistory.Single(item => item.Id == entry.Id);
         entry.RetryCommand.Execute(null);
         for (var wait = 0; wait < 300 && !File.Exists(Path.Combine(_folder, "x1.pdf")); wait++)
             await Task.Delay(20);

@@ -34,6 +34,7 @@ public sealed partial class HomePageViewModel : ObservableObject
     private readonly ILocalizer _loc;
     private readonly IPlatformServices _platform;
     private readonly ConversionService _conversions;
+    private readonly IJobJournal _journal;
     private readonly ElevationService _elevation;
     private readonly ILogger<HomePageViewModel> _log;
     private string? _destination;
@@ -69,6 +70,7 @@ public sealed partial class HomePageViewModel : ObservableObject
         _loc = loc;
         _platform = platform;
         _conversions = conversions;
+        _journal = journal;
         _elevation = elevation;
         _log = log;
         Recipes = RecipesFromStore();
@@ -84,7 +86,7 @@ public sealed partial class HomePageViewModel : ObservableObject
         var jobs = journal.ReadRecent(200).ToDictionary(job => job.Id);
         foreach (var id in store.History)
             if (jobs.TryGetValue(id, out var job))
-                RecentHistory.Add(new HistoryItemViewModel(job, loc, platform, conversions));
+                RecentHistory.Add(new HistoryItemViewModel(job, loc, platform, conversions, journal));
         RecentHistory.CollectionChanged += (_, _) => OnPropertyChanged(nameof(HasNoHistory));
         // Every finished job, from this page, the quick menu or a retry, becomes a recent entry.
         queue.JobFinished += (_, job) =>
@@ -229,7 +231,7 @@ public sealed partial class HomePageViewModel : ObservableObject
 
     private void AddHistory(StoredJob job)
     {
-        RecentHistory.Insert(0, new HistoryItemViewModel(job, _loc, _platform, _conversions));
+        RecentHistory.Insert(0, new HistoryItemViewModel(job, _loc, _platform, _conversions, _journal));
         while (RecentHistory.Count > HistoryLength) RecentHistory.RemoveAt(RecentHistory.Count - 1);
         _store.History.Clear();
         _store.History.AddRange(RecentHistory.Select(item => item.Id));

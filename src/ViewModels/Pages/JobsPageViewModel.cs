@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using Pelritor.App.Services;
 using Pelritor.Core.Localization;
 using Pelritor.Core.Platform;
-using Pelritor.Core.Presets;
 using Pelritor.Persistence;
 
 namespace Pelritor.App.ViewModels.Pages;
@@ -211,24 +210,9 @@ public sealed partial class JobsPageViewModel : ObservableObject, IFitsWindowHei
         var dispatched = false;
         try
         {
-            // A job whose recovery was already recorded in the journal is not started again.
-            if (_journal.ReadRecent(200).FirstOrDefault(saved => saved.Id == item.Job.Id)?
-                    .RecoveryJobId is not null) return;
-            // Re-checked at click time because files may have been deleted since the list was
-            // built.
-            var sources = item.Job.PendingSources.Where(ConversionService.Exists)
-                .Distinct(FileSystemPaths.Comparer).ToList();
-            var preset = item.Job.Preset;
-            // A retry has no user to ask, so conflicts fall back to renaming.
-            if (preset.Output.Conflict == ConflictPolicy.Ask) preset.Output.Conflict = ConflictPolicy.Rename;
-            // Same partial-merge rule as PartialAggregate, applied to the fresh source list.
-            if (preset.CombinesSources &&
-                sources.Count < item.Job.SourceFiles.Distinct(FileSystemPaths.Comparer).Count())
-            {
-                ErrorMessage = _loc["jobs.aggregate_recovery_hint"];
-            }
-            else if (sources.Count > 0 &&
-                _conversions.Retry(sources, preset) is { } job)
+            // A job whose recovery was already recorded in the journal is not started again, and
+            // stays marked as sent.
+            if (_conversions.Recover(item.Job, out var refusal) is { } job)
             {
                 // From here the retry exists, so a later failure only means its link was not
                 // recorded and the item must stay marked as sent.
@@ -236,8 +220,9 @@ public sealed partial class JobsPageViewModel : ObservableObject, IFitsWindowHei
                 if (!_journal.TryMarkRecoveryStarted(item.Job.Id, job.Job.Id))
                     ErrorMessage = _loc.Format("jobs.recovery_record_failed", "");
             }
+            else if (refusal is null) return;
             else
-                ErrorMessage = _loc["jobs.no_sources"];
+                ErrorMessage = _loc[refusal];
         }
         catch (Exception ex) when (ex is not OutOfMemoryException)
         {
