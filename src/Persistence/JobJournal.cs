@@ -11,6 +11,9 @@ public interface IJobJournal
 
     /// <summary>Links a job to the one started to recover it; false when it has a link already or is gone.</summary>
     bool TryMarkRecoveryStarted(string jobId, string recoveryJobId);
+
+    /// <summary>Raised with the job's id once a retry of it is linked, from any page.</summary>
+    event EventHandler<string>? RecoveryStarted;
 }
 
 /// <summary>One JSON file a job in a folder of the data folder.</summary>
@@ -48,6 +51,8 @@ public sealed class JobJournal : IJobJournal
     public IReadOnlyList<StoredJob> ReadRecent(int max) =>
         ReadAll().OrderByDescending(job => job.UpdatedAt).Take(max).ToList();
 
+    public event EventHandler<string>? RecoveryStarted;
+
     public bool TryMarkRecoveryStarted(string jobId, string recoveryJobId)
     {
         lock (_lock)
@@ -55,8 +60,9 @@ public sealed class JobJournal : IJobJournal
             if (Read(PathOf(jobId)) is not { RecoveryJobId: null } job) return false;
             job.RecoveryJobId = recoveryJobId;
             Save(job);
-            return true;
         }
+        RecoveryStarted?.Invoke(this, jobId);
+        return true;
     }
 
     private string PathOf(string id) => Path.Combine(_folder, id + ".json");

@@ -106,8 +106,10 @@ public class HomePageTests
         var entry = await Entry(vm, vm.ActiveJob!.Job.Id);
         Assert.True(entry.HasFailures && entry.CanRetry);
         Assert.StartsWith("Cancelled · 6 file(s):", entry.FailureSummary);
+        var shownElsewhere = AppHost.Get<HomePageViewModel>().RecentHistory.Single(item => item.Id == entry.Id);
         entry.RetryCommand.Execute(null);
         await Entry(vm, AppHost.Get<IJobJournal>().ReadRecent(1)[0].Id);
+        Assert.False(shownElsewhere.CanRetry);
         Assert.False(vm.RecentHistory[0].HasFailures);
         Assert.Equal(6, Directory.GetFiles(destination).Length);
 

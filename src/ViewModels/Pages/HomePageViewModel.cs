@@ -94,6 +94,11 @@ public sealed partial class HomePageViewModel : ObservableObject
             var stored = job.ToStored(loc);
             Dispatcher.UIThread.Post(() => AddHistory(stored));
         };
+        // A job retried from either page is offered no second Retry.
+        journal.RecoveryStarted += (_, id) => Dispatcher.UIThread.Post(() =>
+        {
+            foreach (var item in RecentHistory.Where(item => item.Id == id)) item.CanRetry = false;
+        });
         elevation.PropertyChanged += (_, _) => OnPropertyChanged(nameof(ElevatedRestartFailed));
     }
 

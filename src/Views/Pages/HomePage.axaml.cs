@@ -1143,11 +1143,13 @@ public partial class HomePage : UserControl
             toggleFailuresButton.Padding = new Thickness(6, 4, 6, 4);
             toggleFailuresButton.HorizontalAlignment = HorizontalAlignment.Left;
 
-            var toggleContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
+            // A dock panel, not a stack, gives the summary the row's width, so a long one wraps.
+            var toggleContent = new DockPanel { HorizontalSpacing = 6 };
             toggleFailuresButton.Content = toggleContent;
 
             var chevron = new PathIcon();
             toggleContent.Children.Add(chevron);
+            DockPanel.SetDock(chevron, Dock.Left);
             chevron.Classes.Add("chevron");
             // The "open" class is on the chevron only while IsFailuresExpanded is true.
             chevron.BindClass("open", new Binding("IsFailuresExpanded"), null!);
@@ -1160,6 +1162,7 @@ public partial class HomePage : UserControl
             failureSummary.Classes.Add("caption");
             failureSummary.Classes.Add("danger");
             failureSummary.Bind(TextBlock.TextProperty, new Binding("FailureSummary"));
+            failureSummary.TextWrapping = TextWrapping.Wrap;
 
             var failureList = new ItemsControl();
             content.Children.Add(failureList);
