@@ -902,9 +902,9 @@ public sealed class ThemeService
         res["BodyFontSize"] = 16d;
         res["CaptionFontSize"] = 13.5d;
         res["NavigationFontSize"] = theme.MenuTextSize;
-        // Navigation width grows 8 px for each point of menu text size above 18. Size 20 gives 268
-        // and size 16 gives 236. There is no clamp, so very small sizes shrink the column.
-        res["ShellNavigationWidth"] = new Avalonia.Controls.GridLength(252d + ((theme.MenuTextSize - 18d) * 8d));
+        // Navigation width grows 8 px for each point of menu text size above 18, from the style's
+        // width that Apply set. There is no clamp, so very small sizes shrink the column.
+        res["ShellNavigationWidth"] = new Avalonia.Controls.GridLength(((Avalonia.Controls.GridLength)res["ShellNavigationWidth"]!).Value + ((theme.MenuTextSize - 18d) * 8d));
         res["HeavenNavigationVisible"] = style == ThemeInterfaceStyle.Heaven;
         res["ClassicNavigationVisible"] = style != ThemeInterfaceStyle.Heaven;
         res["NavigationIconCellWidth"] = new Avalonia.Controls.GridLength(style == ThemeInterfaceStyle.Heaven ? 40 : 60);
