@@ -21,7 +21,7 @@ public static class FormatRequest
     /// an archive and has nothing to request for a folder.
     /// </summary>
     public static IReadOnlyList<string> UnknownExtensions(IEnumerable<string> paths)
-        => paths.Where(p => FormatRegistry.DetectPublic(p) is null && !Directory.Exists(p))
+        => paths.Where(p => FormatRegistry.DetectFile(p) is null && !Directory.Exists(p))
                 .Select(p => FormatRegistry.ExtensionOf(p).ToLowerInvariant())
                 .Where(e => e.Length > 0)
                 .Distinct()

@@ -257,7 +257,7 @@ public class ConversionTests
     {
         var catalog = AppHost.Get<ConverterCatalog>();
         var settings = AppHost.Get<UserDataStore>().Settings;
-        FileFormat?[] document = [FormatRegistry.DetectPublic("report.odt")];
+        FileFormat?[] document = [FormatRegistry.DetectFile("report.odt")];
         var toWord = BuiltIn("to-docx");
         try
         {
@@ -266,7 +266,7 @@ public class ConversionTests
             Assert.Equal("libreoffice", catalog.For(document, toWord)?.Id);
             settings.LibreOfficeForDocuments = false;
             Assert.Equal("pandoc", catalog.For(document, toWord)?.Id);
-            Assert.Null(catalog.For([FormatRegistry.DetectPublic("report.odt")], BuiltIn("to-pdf")));
+            Assert.Null(catalog.For([FormatRegistry.DetectFile("report.odt")], BuiltIn("to-pdf")));
         }
         finally
         {

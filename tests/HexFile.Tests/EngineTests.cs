@@ -217,7 +217,7 @@ public class EngineTests
     {
         using var page = AppHost.Get<EnginesPageViewModel>();
         var catalog = AppHost.Get<ConverterCatalog>();
-        FileFormat?[] document = [FormatRegistry.DetectPublic("report.odt")];
+        FileFormat?[] document = [FormatRegistry.DetectFile("report.odt")];
         var toWord = Store.FindPreset("to-docx")!;
         try
         {

@@ -66,14 +66,14 @@ public static class FormatRegistry
     ];
 
     /// <summary>The format of a file by its extension; null when the program does not convert it.</summary>
-    public static FileFormat? DetectPublic(string path)
+    public static FileFormat? DetectFile(string path)
     {
         var extension = ExtensionOf(path);
         return All.FirstOrDefault(format => format.Extensions.Contains(extension, StringComparer.OrdinalIgnoreCase));
     }
 
     /// <summary>A folder, or the format of a file; null for a file of an unknown kind.</summary>
-    public static FileFormat? Detect(string path) => Directory.Exists(path) ? Folder : DetectPublic(path);
+    public static FileFormat? Detect(string path) => Directory.Exists(path) ? Folder : DetectFile(path);
 
     /// <summary>The extension without its dot, a two-part one such as "tar.gz" whole; empty when there is none.</summary>
     public static string ExtensionOf(string path)

@@ -24,7 +24,7 @@ public sealed class PandocConverter(UserDataStore store) : IConverter
         var program = Program() ?? throw new ConversionException("errors.engine_missing.pandoc");
         var source = request.Sources[0];
         // Plain text has no format of its own to Pandoc; it is read as Markdown.
-        string[] reader = FormatRegistry.DetectPublic(source)?.Id == "txt" ? ["-f", "markdown"] : [];
+        string[] reader = FormatRegistry.DetectFile(source)?.Id == "txt" ? ["-f", "markdown"] : [];
         return EngineProcess.RunAsync(program, [.. reader, source, "-s", "-o", request.Output], cancellationToken);
     }
 

@@ -26,7 +26,7 @@ public sealed class PdfConverter : IConverter
         foreach (var source in request.Sources)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            if (FormatRegistry.DetectPublic(source)?.Category == FormatCategory.Pdf)
+            if (FormatRegistry.DetectFile(source)?.Category == FormatCategory.Pdf)
             {
                 using var pdf = PdfReader.Open(source, PdfDocumentOpenMode.Import);
                 foreach (var page in pdf.Pages)
