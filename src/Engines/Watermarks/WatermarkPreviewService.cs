@@ -71,11 +71,11 @@ public sealed class WatermarkPreviewService
         }
     }, cancellationToken);
 
-    public Task<WatermarkPreviewFrame> RenderAsync(WatermarkPreviewDocument source, WatermarkOptions options, int pageIndex0,
+    public Task<WatermarkPreviewFrame> RenderAsync(WatermarkPreviewDocument source, WatermarkOptions options, int pageIndex,
         CancellationToken cancellationToken) => Task.Run(() =>
     {
         var (page, width, height) = source.Path is null ? BlankA4()
-            : source.IsPdf ? PdfPage(source.Pdf!, pageIndex0)
+            : source.IsPdf ? PdfPage(source.Pdf!, pageIndex)
             : Picture(source.Path);
         using (page)
         {
