@@ -29,12 +29,12 @@ public sealed class PackageServer : IDisposable
     private PackageServer(int port, string folder)
     {
         _folder = folder;
-        Index = $"http://127.0.0.1:{port}/";
-        _listener.Prefixes.Add(Index);
+        Address = $"http://127.0.0.1:{port}/";
+        _listener.Prefixes.Add(Address);
     }
 
     /// <summary>The address to set as the program's EnginePackageServer.</summary>
-    public string Index { get; }
+    public string Address { get; }
 
     /// <summary>Where the served files are.</summary>
     public string Folder => _folder;

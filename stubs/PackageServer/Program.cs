@@ -14,7 +14,7 @@ for (var i = 0; i < args.Length; i++)
 
 using var server = PackageServer.Start(port, folder ?? Directory.CreateTempSubdirectory("hexfile-packages-").FullName,
     packages.Count > 0 ? packages : ["ffmpeg", "pandoc"]);
-Console.WriteLine($"Serving {server.Index} (Ctrl+C ends it)");
+Console.WriteLine($"Serving {server.Address} (Ctrl+C ends it)");
 var stop = new TaskCompletionSource();
 Console.CancelKeyPress += (_, e) =>
 {

@@ -40,7 +40,7 @@ public class EngineTests
     /// <summary>Points the program's setting at the stand-in for the test, then removes every package and the setting.</summary>
     private static async Task WithServer(Func<Task> test)
     {
-        Store.Settings.EnginePackageServer = Server.Value.Index;
+        Store.Settings.EnginePackageServer = Server.Value.Address;
         Downloads.RefreshStatus();
         await Downloads.IndexLoaded;
         try
