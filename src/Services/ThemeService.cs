@@ -669,8 +669,8 @@ public sealed class ThemeService
             $"inset 0 1 0 0 {primaryHighlight}, 0 1 0 0 {primaryShadow}, 0 3 4 0 {depth}");
         foreach (var (state, face) in new[] { ("", primary), ("PointerOver", primaryPointer), ("Pressed", primaryPressed) })
         {
-            dictionary["AccentButtonBackground" + state] = face.Item1;
-            dictionary["AccentButtonForeground" + state] = new SolidColorBrush(face.Item2);
+            dictionary["AccentButtonBackground" + state] = face.Brush;
+            dictionary["AccentButtonForeground" + state] = new SolidColorBrush(face.Ink);
             // The border is the raw accent lightened 38 %, the same for all three states.
             dictionary["AccentButtonBorderBrush" + state] = new SolidColorBrush(Mix(accent, Avalonia.Media.Colors.White, 0.38));
         }
