@@ -255,10 +255,10 @@ public sealed class ThemeService
         // PageBrush may be a custom override, so its colour is read back here. The first catalog
         // colour is used only if the entry is not a solid brush.
         var page = dictionary["PageBrush"] as ISolidColorBrush;
-        var workspaceBrush = page?.Color ?? Avalonia.Media.Color.Parse(surfaceSet[0]);
+        var workspaceColor = page?.Color ?? Avalonia.Media.Color.Parse(surfaceSet[0]);
         // Only SoftWorkspace gets a 78 % translucent workspace, which lets its acrylic window
         // backdrop show through.
-        dictionary["WorkspaceBrush"] = new SolidColorBrush(workspaceBrush, style == ThemeInterfaceStyle.SoftWorkspace ? 0.78 : 1);
+        dictionary["WorkspaceBrush"] = new SolidColorBrush(workspaceColor, style == ThemeInterfaceStyle.SoftWorkspace ? 0.78 : 1);
         dictionary["NavigationIconShadow"] = new Avalonia.Media.DropShadowEffect
         {
             BlurRadius = 1.5,
