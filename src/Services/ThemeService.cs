@@ -57,16 +57,16 @@ public sealed class ThemeService
     {
         var fileName = style switch
         {
-            ThemeInterfaceStyle.TitaniumWorkshop => "workspace-titanium-alpha8.png",
-            ThemeInterfaceStyle.NightAtlas => "workspace-night-alpha8.png",
-            _ => "alpha5-blur-sample.png"
+            ThemeInterfaceStyle.TitaniumWorkshop => "workspace-titanium.png",
+            ThemeInterfaceStyle.NightAtlas => "workspace-night.png",
+            _ => "blur-sample.png"
         };
         var uri = new Uri($"avares://HexFile/Assets/Previews/{fileName}");
         // A missing per-style preview falls back to the shared sample, so the cache lookup below
         // always opens an asset that exists.
         if (!Avalonia.Platform.AssetLoader.Exists(uri))
         {
-            uri = new Uri("avares://HexFile/Assets/Previews/alpha5-blur-sample.png");
+            uri = new Uri("avares://HexFile/Assets/Previews/blur-sample.png");
         }
         // The lock covers both the lookup and the load, so concurrent callers never decode the
         // same asset twice.
