@@ -38,10 +38,10 @@ public static class ReleaseNotes
 			{
 				// Lines without a colon, or starting with one, are skipped; a value may itself
 				// contain colons because only the first one splits.
-				var eq = pair.IndexOf(':');
-				if (eq <= 0) continue;
-				var key = pair[..eq].Trim().ToLowerInvariant();
-				var value = pair[(eq + 1)..].Trim();
+				var colon = pair.IndexOf(':');
+				if (colon <= 0) continue;
+				var key = pair[..colon].Trim().ToLowerInvariant();
+				var value = pair[(colon + 1)..].Trim();
 				if (value.Length == 0) continue;
 
 				if (key == "level")
