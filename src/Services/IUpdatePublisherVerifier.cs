@@ -7,7 +7,7 @@ namespace Pelritor.App.Services;
 internal interface IUpdatePublisherVerifier
 {
     /// <summary>
-    /// هل الملف موقّع من الناشر بمجموع SPKI-SHA256 المعطى
+    /// Whether the file is signed by the publisher whose key has the given SPKI SHA-256.
     /// </summary>
     bool Verify(string path, string publisherSpkiSha256);
 }
