@@ -624,7 +624,7 @@ public sealed class ThemeService
         var page = Read("PageBrush");
         var ink = Read("TextPrimaryBrush");
         var border = Read("SubtleBorderBrush");
-        var soft = style == ThemeInterfaceStyle.ClassicSoftX;
+        var classic = style == ThemeInterfaceStyle.ClassicSoftX;
 
         // Neumorphism builds relief from offset highlights plus a depth shadow.
         var control = Mix(surface, Read("SurfaceAltBrush"), dark ? 0.60 : 0.72);
@@ -647,12 +647,12 @@ public sealed class ThemeService
         // ClassicSoftX gets a flatter relief with a smaller depth blur and no upper-left
         // highlight.
         dictionary["ButtonSatinShadow"] = Avalonia.Media.BoxShadows.Parse(
-            soft
+            classic
                 ? $"inset 0 1 0 0 {highlight}, 0 1 0 0 {shadow}, 0 2 3 0 {depth}"
                 : $"inset 0 1 0 0 {highlight}, 0 1 0 0 {shadow}, 0 3 4 0 {depth}, -1 -1 3 0 {(dark ? "#254D6684" : "#BFFFFFFF")}");
         dictionary["ButtonHoverShadow"] = dictionary["ButtonSatinShadow"];
         dictionary["ButtonPressedShadow"] = Avalonia.Media.BoxShadows.Parse($"inset 1 2 3 0 {(dark ? "#90070C15" : "#40212F49")}, inset -1 -1 1 0 {highlight}");
-        dictionary["FieldInsetShadow"] = Avalonia.Media.BoxShadows.Parse(soft
+        dictionary["FieldInsetShadow"] = Avalonia.Media.BoxShadows.Parse(classic
             ? "none"
             : $"inset 1 2 3 0 {(dark ? "#90070C15" : "#28212F49")}, inset -1 -1 1 0 {highlight}");
         dictionary["FieldMaterialBrush"] = new SolidColorBrush(control);
@@ -771,7 +771,7 @@ public sealed class ThemeService
         }
 
         dictionary["CardShadow"] = Avalonia.Media.BoxShadows.Parse(
-            soft
+            classic
                 ? dark ? "0 1 2 0 #30000000" : "0 1 2 0 #10212F49"
                 : dark
                     ? "inset 0 1 0 0 #18496279, 0 2 3 0 #38070B13, 0 5 10 0 #28070B13"
@@ -786,7 +786,7 @@ public sealed class ThemeService
             control);
         dictionary["HomeDropBorderBrush"] = new SolidColorBrush(Mix(border, accent, 0.30));
         dictionary["HomeDropShadow"] = Avalonia.Media.BoxShadows.Parse(
-            soft
+            classic
                 ? "none"
                 : $"inset 2 3 5 0 {(dark ? "#A6070C15" : "#25212F49")}, inset -2 -2 3 0 {highlight}");
     }
