@@ -42,7 +42,7 @@ public sealed partial class TextureLayerEditorViewModel : ObservableObject
         _offsetYPercent = layer.OffsetY * 100;
     }
 
-    public string SourceName => _textureId == "builtin:default" ? _defaultName : _importedName;
+    public string SourceName => _textureId == QuickMenuAppearance.DefaultTexture ? _defaultName : _importedName;
     partial void OnEnabledChanged(bool value) => _changed();
     partial void OnOpacityPercentChanged(double value) => _changed();
     partial void OnScalePercentChanged(double value) => _changed();
