@@ -61,7 +61,7 @@ public sealed record InterfaceStyleChoice(
 
             // Gradient runs top-left to bottom-right; most styles place their own Color as an
             // inner stop, while Cotton uses only fixed stops and ignores it.
-            var brush = new global::Avalonia.Media.LinearGradientBrush
+            return new global::Avalonia.Media.LinearGradientBrush
             {
                 StartPoint = global::Avalonia.RelativePoint.TopLeft,
                 EndPoint = global::Avalonia.RelativePoint.BottomRight,
@@ -130,7 +130,6 @@ public sealed record InterfaceStyleChoice(
                     }
                 }
             };
-            return brush;
         }
     }
 
