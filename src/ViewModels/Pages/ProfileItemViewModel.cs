@@ -16,5 +16,5 @@ public sealed partial class ProfileItemViewModel : ObservableObject
     /// Count and IsMixed read straight from Profile and have no backing field, so the view only
     /// sees a change to them when this method raises their notifications by hand.
     /// </summary>
-    public void Refresh(ILocalizer l) { Name = l.DisplayName(Profile); OnPropertyChanged(nameof(Count)); OnPropertyChanged(nameof(IsMixed)); }
+    public void Refresh(ILocalizer loc) { Name = loc.DisplayName(Profile); OnPropertyChanged(nameof(Count)); OnPropertyChanged(nameof(IsMixed)); }
 }
