@@ -93,7 +93,7 @@ public sealed partial class GroupEditorViewModel : ObservableObject
 
     /// <summary>
     /// Records that the group has been deleted. The dialog closes and does <b>not</b> store the
-    /// window's conjunct over it — it would bring it back.
+    /// window's edits over it — it would bring it back.
     /// </summary>
     public bool Deleted { get; private set; }
 
@@ -155,7 +155,7 @@ public sealed partial class GroupEditorViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Passes the conjunct to the group. Returns <c>false</c> when <see cref="IsValid"/> is false, with
+    /// Passes the edits to the group. Returns <c>false</c> when <see cref="IsValid"/> is false, with
     /// nothing stored.
     /// </summary>
     public bool Apply()
