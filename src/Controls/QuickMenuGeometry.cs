@@ -438,7 +438,7 @@ internal sealed record QuickMenuGeometry(Geometry CenterShape,
     internal static Geometry Wedge(Point center, double inner, double outer, double angle, double span, double corner)
     {
         // Corner radius is at least 5 whatever is passed in.
-        var outline = DonutGeometry.Wedge(center, inner, outer, angle, span, 5, Math.Max(5, corner));
+        var outline = DonutGeometry.Wedge(center, inner, outer, angle, span, DonutGeometry.Gap, Math.Max(5, corner));
         var geometry = new StreamGeometry();
         using (var ctx = geometry.Open())
         {
