@@ -210,11 +210,11 @@ internal sealed record QuickMenuGeometry(Geometry CenterShape,
                     gridWidth, Math.Clamp(radius * 0.4, FooterHeight, 66)), 14);
                 for (var index = 0; index < count; index++)
                 {
-                    var row = new Rect(center.X - gridWidth / 2 + (index % 3) * (side + spacing),
+                    var tile = new Rect(center.X - gridWidth / 2 + (index % 3) * (side + spacing),
                         center.Y - radius * 0.43 + (index / 3) * (side + spacing),
                         side, side);
-                    regions.Add(new QuickMenuRegion(Rounded(row, Math.Clamp(corner * 0.55, 3, 8)),
-                        row.Deflate(7)));
+                    regions.Add(new QuickMenuRegion(Rounded(tile, Math.Clamp(corner * 0.55, 3, 8)),
+                        tile.Deflate(7)));
                 }
                 break;
 
@@ -243,11 +243,11 @@ internal sealed record QuickMenuGeometry(Geometry CenterShape,
                 var step = radius * 0.32;
                 // Cell spacing for flat-topped hexagons touching edge to edge: centres 1.5 steps
                 // apart sideways and a root-three step apart vertically.
-                var clover = Math.Sqrt(3) * step / 2;
+                var apothem = Math.Sqrt(3) * step / 2;
                 var cells = new[]
                 {
-                    new Point(0, -2 * clover), new Point(1.5 * step, -clover), new Point(1.5 * step, clover),
-                    new Point(0, 2 * clover), new Point(-1.5 * step, clover), new Point(-1.5 * step, -clover)
+                    new Point(0, -2 * apothem), new Point(1.5 * step, -apothem), new Point(1.5 * step, apothem),
+                    new Point(0, 2 * apothem), new Point(-1.5 * step, apothem), new Point(-1.5 * step, -apothem)
                 };
                 for (var index = 0; index < count; index++)
                 {
@@ -277,9 +277,9 @@ internal sealed record QuickMenuGeometry(Geometry CenterShape,
                         new Rect(chip.X - chipRadius * 0.75, chip.Y - chipRadius * 0.62,
                             chipRadius * 1.5, chipRadius * 1.24)));
                 }
-                var habitatRadius = radius * 0.30;
-                shape = new EllipseGeometry(new Rect(center.X - habitatRadius,
-                    center.Y - habitatRadius, habitatRadius * 2, habitatRadius * 2));
+                var hubRadius = radius * 0.30;
+                shape = new EllipseGeometry(new Rect(center.X - hubRadius,
+                    center.Y - hubRadius, hubRadius * 2, hubRadius * 2));
                 break;
         }
         return new QuickMenuGeometry(shape, regions);
