@@ -913,11 +913,11 @@ public partial class HomePage : UserControl
         recentContent.Children.Add(emptyText);
 
         // Item layout comes from FolderItemsPanel, and each HistoryItemViewModel becomes a
-        // row built by XamlClosure_12.Build_4.
+        // row built by HistoryRowBuilder.BuildHistoryRow.
         var historyList = new ItemsControl
         {
             ItemsPanel = FolderItemsPanel,
-            ItemTemplate = new FuncDataTemplate<HistoryItemViewModel>((_, _) => (Control)XamlClosure_12.Build_4(null!))
+            ItemTemplate = new FuncDataTemplate<HistoryItemViewModel>((_, _) => (Control)HistoryRowBuilder.BuildHistoryRow(null!))
         };
         historyList[!ItemsControl.ItemsSourceProperty] = new Binding("RecentHistory");
         recentContent.Children.Add(historyList);
@@ -1038,9 +1038,9 @@ public partial class HomePage : UserControl
         return text;
     }
 
-    private partial class XamlClosure_12
+    private partial class HistoryRowBuilder
     {
-        public static object Build_4(IServiceProvider serviceProvider)
+        public static object BuildHistoryRow(IServiceProvider serviceProvider)
         {
             var card = new Border { Padding = new Thickness(14, 10, 14, 10) };
             card.Classes.Add("card");
@@ -1171,8 +1171,8 @@ public partial class HomePage : UserControl
             // 50 is the 44 row indent plus the toggle button's 6 left padding, so failure items
             // line up under the chevron.
             failureList.Margin = new Thickness(50, 0, 0, 2);
-            failureList.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)Build_5(serviceProvider));
-            failureList.ItemTemplate = new FuncDataTemplate<FailureItem>((_, _) => (Control)Build_6(serviceProvider));
+            failureList.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)BuildFailureListPanel(serviceProvider));
+            failureList.ItemTemplate = new FuncDataTemplate<FailureItem>((_, _) => (Control)BuildFailureRow(serviceProvider));
 
             return card;
         }
@@ -1202,10 +1202,10 @@ public partial class HomePage : UserControl
             Application.Current is { } app && app.TryFindResource(key, out var value) ? value as Geometry : null;
 
         /// <summary>The failure list's panel.</summary>
-        private static object Build_5(IServiceProvider serviceProvider) => new StackPanel { Spacing = 4 };
+        private static object BuildFailureListPanel(IServiceProvider serviceProvider) => new StackPanel { Spacing = 4 };
 
         /// <summary>A failed file's row: its name and what went wrong.</summary>
-        private static object Build_6(IServiceProvider serviceProvider)
+        private static object BuildFailureRow(IServiceProvider serviceProvider)
         {
             var text = new TextBlock { TextWrapping = TextWrapping.Wrap };
             text.Classes.Add("caption");
