@@ -917,7 +917,7 @@ public partial class HomePage : UserControl
         var historyList = new ItemsControl
         {
             ItemsPanel = FolderItemsPanel,
-            ItemTemplate = new FuncDataTemplate<HistoryItemViewModel>((_, _) => HistoryRowBuilder.BuildHistoryRow(null!))
+            ItemTemplate = new FuncDataTemplate<HistoryItemViewModel>((_, _) => HistoryRowBuilder.BuildHistoryRow())
         };
         historyList[!ItemsControl.ItemsSourceProperty] = new Binding("RecentHistory");
         recentContent.Children.Add(historyList);
@@ -1040,7 +1040,7 @@ public partial class HomePage : UserControl
 
     private partial class HistoryRowBuilder
     {
-        public static Control BuildHistoryRow(IServiceProvider serviceProvider)
+        public static Control BuildHistoryRow()
         {
             var card = new Border { Padding = new Thickness(14, 10, 14, 10) };
             card.Classes.Add("card");
@@ -1171,8 +1171,8 @@ public partial class HomePage : UserControl
             // 50 is the 44 row indent plus the toggle button's 6 left padding, so failure items
             // line up under the chevron.
             failureList.Margin = new Thickness(50, 0, 0, 2);
-            failureList.ItemsPanel = new FuncTemplate<Panel?>(() => BuildFailureListPanel(serviceProvider));
-            failureList.ItemTemplate = new FuncDataTemplate<FailureItem>((_, _) => BuildFailureRow(serviceProvider));
+            failureList.ItemsPanel = new FuncTemplate<Panel?>(() => BuildFailureListPanel());
+            failureList.ItemTemplate = new FuncDataTemplate<FailureItem>((_, _) => BuildFailureRow());
 
             return card;
         }
@@ -1202,10 +1202,10 @@ public partial class HomePage : UserControl
             Application.Current is { } app && app.TryFindResource(key, out var value) ? value as Geometry : null;
 
         /// <summary>The failure list's panel.</summary>
-        private static Panel BuildFailureListPanel(IServiceProvider serviceProvider) => new StackPanel { Spacing = 4 };
+        private static Panel BuildFailureListPanel() => new StackPanel { Spacing = 4 };
 
         /// <summary>A failed file's row: its name and what went wrong.</summary>
-        private static Control BuildFailureRow(IServiceProvider serviceProvider)
+        private static Control BuildFailureRow()
         {
             var text = new TextBlock { TextWrapping = TextWrapping.Wrap };
             text.Classes.Add("caption");
