@@ -231,7 +231,7 @@ public partial class WatermarkStudioWindow : Window
         var nameScope = new NameScope();
 
         BindResource(this, TitleProperty, "watermark.studio.title");
-        Icon = new WindowIcon(AssetLoader.Open(new Uri("avares://HexFile/Assets/Icons/hex-file-shell-alpha6.ico")));
+        Icon = new WindowIcon(AssetLoader.Open(new Uri("avares://HexFile/Assets/Icons/hex-file-shell.ico")));
         Width = 1120;
         Height = 800;
         MinWidth = 560;
