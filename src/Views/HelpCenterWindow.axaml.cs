@@ -82,7 +82,7 @@ public partial class HelpCenterWindow : Window
         HelpCategoryPicker.Margin = new Avalonia.Thickness(0, 0, 0, narrow ? 6 : 12);
         Grid.SetColumn(HelpArticleScroller, narrow ? 0 : 2);
         Grid.SetRow(HelpArticleScroller, narrow ? 2 : 0);
-        HelpWorkspace.Margin = new Avalonia.Thickness(narrow ? 12 : 20, ClientSize.Height < 600 ? 8 : 16);
+        HelpWorkspace.Margin = new Avalonia.Thickness(narrow ? 12 : 20, compactHeight ? 8 : 16);
     }
 
     protected override void OnKeyDown(KeyEventArgs e)
