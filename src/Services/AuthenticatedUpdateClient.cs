@@ -11,10 +11,10 @@ internal sealed class AuthenticatedUpdateClient(
     {
         using var stall = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
         stall.CancelAfter(TimeSpan.FromSeconds(30));
-        using var response = await GetAsync(new("https://updates.example/apps/hex-file/updates/windows-x64/stable.json"), stall.Token);
+        using var response = await GetAsync(new(SignedUpdateManifest.ManifestUrl), stall.Token);
         // The declared length only allows an early refusal. The loop below still enforces the 96
         // KiB limit because the header may be absent or untrue.
-        if (response.Content.Headers.ContentLength is > 96L * 1024) throw new InvalidDataException("Update manifest exceeds its maximum size.");
+        if (response.Content.Headers.ContentLength is > SignedUpdateManifest.MaxEnvelopeBytes) throw new InvalidDataException("Update manifest exceeds its maximum size.");
         await using var stream = await response.Content.ReadAsStreamAsync(stall.Token);
         using var memory = new MemoryStream();
         var buffer = new byte[8192];
@@ -24,7 +24,7 @@ internal sealed class AuthenticatedUpdateClient(
             // Each chunk restarts the 30-second timer, so this limits a stall rather than the
             // total transfer time.
             stall.CancelAfter(TimeSpan.FromSeconds(30));
-            if (memory.Length + read > 96L * 1024) throw new InvalidDataException("Update manifest exceeds its maximum size.");
+            if (memory.Length + read > SignedUpdateManifest.MaxEnvelopeBytes) throw new InvalidDataException("Update manifest exceeds its maximum size.");
             await memory.WriteAsync(buffer.AsMemory(0, read), stall.Token);
         }
         return SignedUpdateManifest.Verify(memory.ToArray(), trust, currentVersion, _time.GetUtcNow());
@@ -98,7 +98,7 @@ internal sealed class AuthenticatedUpdateClient(
     private async Task<HttpResponseMessage> GetAsync(Uri uri, CancellationToken cancellationToken)
     {
         using var request = new HttpRequestMessage(HttpMethod.Get, uri);
-        request.Headers.Accept.ParseAdd(uri.AbsoluteUri == "https://updates.example/apps/hex-file/updates/windows-x64/stable.json" ? "application/json" : "application/octet-stream");
+        request.Headers.Accept.ParseAdd(uri.AbsoluteUri == SignedUpdateManifest.ManifestUrl ? "application/json" : "application/octet-stream");
         // ResponseHeadersRead lets the size checks run before the body is read.
         var response = await http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
         try
