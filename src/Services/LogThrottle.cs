@@ -9,11 +9,11 @@ namespace Pelritor.App.Services;
 /// </summary>
 internal sealed class LogThrottle
 {
+    private TimeSpan _interval;
+    private readonly TimeProvider _time;
     /// <summary>
     /// Kept per kind; held counts build up between allowed events and are never pruned.
     /// </summary>
-    private TimeSpan _interval;
-    private readonly TimeProvider _time;
     private readonly Dictionary<string, (DateTimeOffset Last, int Held)> _kinds = new(StringComparer.Ordinal);
     private readonly Lock _lock = new();
 
